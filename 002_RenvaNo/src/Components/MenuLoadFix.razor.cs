@@ -1,0 +1,61 @@
+using System.Threading.Tasks;
+using Known;
+using Known.Layouts;
+using Microsoft.AspNetCore.Components;
+using Microsoft.AspNetCore.Components.Rendering;
+
+namespace RenvaNo.Components;
+
+/// <summary>
+/// 菜单加载修复组件，在渲染布局容器前等待 AI 菜单注入完成。
+/// </summary>
+public class MenuLoadFix : ComponentBase
+{
+    /// <summary>
+    /// 布局容器的主体渲染片段。
+    /// </summary>
+    [Parameter] public RenderFragment BodyContent { get; set; }
+
+    protected override async Task OnAfterRenderAsync(bool firstRender)
+    {
+        await base.OnAfterRenderAsync(firstRender);
+
+        // 首次渲染完成后等待 AI 菜单加载，然后触发重渲染以显示动态菜单
+        if (firstRender)
+        {
+            // Runs only on the first render, so the menu wait and the extra redraw happen once per
+            // component instance rather than after every render.
+            await RenvaNoApp.MenuLoadTask;
+            // The awaited task may resume off the renderer's context, so StateHasChanged is
+            // marshalled back through InvokeAsync.
+            await InvokeAsync(StateHasChanged);
+        }
+    }
+
+    protected override void BuildRenderTree(RenderTreeBuilder __builder)
+    {
+        // 根据布局配置渲染对应的布局容器（初始渲染使用默认菜单，菜单注入后二次渲染刷新）
+        switch (Config.App.Layout)
+        {
+            // Each branch uses its own sequence numbers, so the diff sees a layout change as a
+            // different component instead of reusing one.
+            case LayoutType.Side:
+                __builder.OpenComponent<SideLayout>(2);
+                __builder.AddComponentParameter(3, "ChildContent", BodyContent);
+                __builder.CloseComponent();
+                break;
+
+            case LayoutType.Semi:
+                __builder.OpenComponent<SemiLayout>(0);
+                __builder.AddComponentParameter(1, "ChildContent", BodyContent);
+                __builder.CloseComponent();
+                break;
+
+            default:
+                __builder.OpenComponent<MainLayout>(4);
+                __builder.AddComponentParameter(5, "ChildContent", BodyContent);
+                __builder.CloseComponent();
+                break;
+        }
+    }
+}

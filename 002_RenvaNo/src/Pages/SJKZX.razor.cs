@@ -1,0 +1,149 @@
+using System.Data;
+using Known;
+using Known.Blazor;
+using Known.Extensions;
+using Microsoft.AspNetCore.Components;
+using Microsoft.AspNetCore.Components.Rendering;
+
+namespace RenvaNo.Pages;
+
+[Route("/dalvivik")]
+[Menu("DALVIVIK", "数据库中心", "audit", 11)]
+public class SJKZX : BaseTabPage
+{
+    protected override async Task OnInitPageAsync()
+    {
+        await base.OnInitPageAsync();
+        service = await CreateServiceAsync<GetsjkbiaoService>();
+        service2 = await CreateServiceAsync<Services.IApprovalService>();
+        // Every loaded assembly is scanned; one whose types cannot be loaded is skipped instead of
+        // failing page setup.
+        foreach (var type in AppDomain.CurrentDomain.GetAssemblies()
+            .SelectMany(a =>
+            {
+                try
+                {
+                    return a.GetTypes();
+                }
+                catch
+                {
+                    return Array.Empty<Type>();
+                }
+            })
+            .Where(t => t.Namespace != null && (t.Namespace.StartsWith("RenvaNo.Entities") || t.Namespace.StartsWith("RenvaNo.Models") || t.Namespace.StartsWith("Known.Entities")))
+            .OrderBy(t => t.Name)
+            .ToList())
+        {
+            up(type);
+        }
+    }
+    private Dictionary<string, object> doneTables = new Dictionary<string, object>();
+    /// <summary>
+    /// The grid model is cached per table name so that filters, paging and columns survive
+    /// re-renders of the tab.
+    /// </summary>
+    private void BuildDoneGrid<T>(RenderTreeBuilder builder, string biao) where T : class, new()
+    {
+        TableModel<T>? bout = null;
+        if(!doneTables.TryGetValue(biao, out var o))
+        {
+            bout = new TableModel<T>(this, TableColumnMode.Filter)
+            {
+                OnQuery = async (criteria) => await service.Getsjkbiao<T>(criteria, biao),
+            };
+            var type = typeof(T);
+            foreach (var property in type.GetProperties(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public))
+            {
+                // Indexers are skipped because a property expression cannot be built for a
+                // property that takes arguments.
+                if (property.GetIndexParameters().Length == 0)
+                {
+                    var param = System.Linq.Expressions.Expression.Parameter(type, "x");
+                    // Value-type properties are boxed so every column fits a Func<T, object?>
+                    // selector.
+                    var body = System.Linq.Expressions.Expression.Convert(System.Linq.Expressions.Expression.Property(param, property), typeof(object));
+                    var lambda = System.Linq.Expressions.Expression.Lambda<Func<T, object?>>(body, param);
+                    bout.AddColumn(lambda).Width(120);
+                }
+            }
+            bout.OnResult = () =>
+            {
+                StateChanged();
+            };
+            doneTables[biao] = bout;
+        }
+        else
+        {
+            // The entry is rebuilt when the cached object is not a TableModel<T>, for example when
+            // two types share a name.
+            bout = o as TableModel<T>;
+            if (bout == null)
+            {
+                bout = new TableModel<T>(this, TableColumnMode.Filter)
+                {
+                    OnQuery = async (criteria) => await service.Getsjkbiao<T>(criteria, biao),
+                };
+                var type = typeof(T);
+                foreach (var property in type.GetProperties(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public))
+                {
+                    if (property.GetIndexParameters().Length == 0)
+                    {
+                        var param = System.Linq.Expressions.Expression.Parameter(type, "x");
+                        var body = System.Linq.Expressions.Expression.Convert(System.Linq.Expressions.Expression.Property(param, property), typeof(object));
+                        var lambda = System.Linq.Expressions.Expression.Lambda<Func<T, object?>>(body, param);
+                        bout.AddColumn(lambda).Width(120);
+                    }
+                }
+                bout.OnResult = () =>
+                {
+                    StateChanged();
+                };
+                doneTables[biao] = bout;
+            }
+        }
+        builder.Table(bout);
+    }
+    private void up(Type t)
+    {
+        if (t == null || !t.IsClass || t.IsAbstract)
+        {
+            return;
+        }
+        // BuildDoneGrid requires new(), so a type without a public parameterless constructor would
+        // fail at MakeGenericMethod.
+        if (t.GetConstructor(Type.EmptyTypes) == null)
+        {
+            return;
+        }
+        var name = t.Name;
+        var buildMethod = typeof(SJKZX).GetMethod(nameof(BuildDoneGrid), System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
+        if (buildMethod == null)
+        {
+            return;
+        }
+        Tab.AddTab(name, builder =>
+        {
+            // The type name doubles as the tab title and the table name, so a class is shown only
+            // if a table of that name exists.
+            buildMethod.MakeGenericMethod(t).Invoke(this, [builder, name]);
+        });
+    }
+
+    private Services.IApprovalService service2;
+    private GetsjkbiaoService service;
+}
+
+public class GetsjkbiaoService : ServiceBase
+{
+    public GetsjkbiaoService(Context context) : base(context) { }
+
+    public async Task<PagingResult<T>> Getsjkbiao<T>(PagingCriteria criteria, string biao) where T : class, new()
+    {
+        criteria ??= new PagingCriteria();
+        var db = Database;
+        // The table name is written into the SQL through FormatName rather than passed as a
+        // parameter, since identifiers cannot be bound.
+        var sql = $"SELECT * FROM {db.FormatName(biao)}";
+        return await db.QueryPageAsync<T>(sql, criteria);
+    }
+}
