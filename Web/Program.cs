@@ -1,0 +1,4 @@
+using Web;
+
+var app = await AppStart.CreateAsync(args);
+app.Run();

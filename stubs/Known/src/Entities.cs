@@ -1,0 +1,116 @@
+// Stand-in for the Known framework: the entity base class and the framework's own tables
+// (users, companies, files) that the modules read and write. Written from the callers here.
+using System.ComponentModel;
+using System.Text.Json.Serialization;
+
+namespace Known
+{
+    /// <summary>
+    /// 实体基类，表名为类名，栏位名为属性名。
+    /// </summary>
+    public class EntityBase
+    {
+        public EntityBase()
+        {
+            Id = Utils.GetNextId();
+            CreateTime = DateTime.Now;
+            Version = 1;
+            IsNew = true;
+        }
+
+        [DisplayName("ID")]
+        public string Id { get; set; }
+        [DisplayName("创建人")]
+        public string CreateBy { get; set; }
+        [DisplayName("创建时间")]
+        public DateTime CreateTime { get; set; }
+        [DisplayName("修改人")]
+        public string ModifyBy { get; set; }
+        [DisplayName("修改时间")]
+        public DateTime? ModifyTime { get; set; }
+        public int Version { get; set; }
+        public string Extension { get; set; }
+        public string AppId { get; set; }
+        public string CompNo { get; set; }
+
+        /// <summary>
+        /// 是否为新增（未保存到数据库）的实体。
+        /// </summary>
+        [NotMapped]
+        public bool IsNew { get; set; }
+
+        /// <summary>
+        /// 用另一实体的栏位值填充本实体。
+        /// </summary>
+        public void FillModel(object info)
+        {
+            if (info == null)
+                return;
+            foreach (var p in info.GetType().GetProperties())
+            {
+                if (p.Name == nameof(IsNew) || !p.CanRead)
+                    continue;
+                var target = GetType().GetProperty(p.Name);
+                if (target != null && target.CanWrite && target.PropertyType.IsAssignableFrom(p.PropertyType))
+                    target.SetValue(this, p.GetValue(info));
+            }
+        }
+    }
+
+    /// <summary>
+    /// 不映射到数据库栏位的属性。
+    /// </summary>
+    [AttributeUsage(AttributeTargets.Property)]
+    public class NotMappedAttribute : Attribute { }
+}
+
+namespace Known.Entities
+{
+    /// <summary>
+    /// 系统用户。
+    /// </summary>
+    [DisplayName("用户")]
+    public class SysUser : EntityBase
+    {
+        public string OrgNo { get; set; }
+        public string UserName { get; set; }
+        public string Password { get; set; }
+        public string Name { get; set; }
+        public string EnglishName { get; set; }
+        public string Gender { get; set; }
+        public string Phone { get; set; }
+        public string Mobile { get; set; }
+        public string Email { get; set; }
+        public bool Enabled { get; set; } = true;
+        public string Role { get; set; }
+        public string Note { get; set; }
+    }
+
+    /// <summary>
+    /// 系统租户（公司）。
+    /// </summary>
+    [DisplayName("公司")]
+    public class SysCompany : EntityBase
+    {
+        public string Code { get; set; }
+        public string Name { get; set; }
+    }
+
+    /// <summary>
+    /// 系统附件。
+    /// </summary>
+    [DisplayName("附件")]
+    public class SysFile : EntityBase
+    {
+        public string Category1 { get; set; }
+        public string Category2 { get; set; }
+        public string Name { get; set; }
+        public string Path { get; set; }
+        public long Size { get; set; }
+        public string SourceName { get; set; }
+        public string ExtName { get; set; }
+        public string BizId { get; set; }
+        public string ThumbPath { get; set; }
+        public string Note { get; set; }
+    }
+}
