@@ -29,6 +29,7 @@ public static class AppStart
         app.MapRazorComponents<KApp<KRoutes>>()
            .AddInteractiveServerRenderMode()
            .AddAdditionalAssemblies([.. Config.Assemblies]);
+        app.MapKnownApi();
         return app;
     }
 
