@@ -4,6 +4,7 @@ using Known.Components;
 using Known.Extensions;
 using Known.Pages.Home;
 using Microsoft.Extensions.DependencyInjection;
+using RenvaNo.Entities;
 
 namespace RenvaNo;
 
@@ -46,5 +47,18 @@ public static class AppModule
         KScript.AddScript("_content/RenvaNo/js/js.js");
         KScript.AddScript("_content/RenvaNo/js/internal-chat.js");
         KScript.AddScript("_content/RenvaNo/js/ant-fix.js");
+
+        // 按已停用的表单定义隐藏对应菜单
+        var existingOnAdmin = CoreConfig.OnAdmin;
+        // The earlier OnAdmin is captured and run first, so it stays in effect and menus it adds
+        // are filtered too. Only forms whose Status is exactly "Disabled" hide menus.
+        CoreConfig.OnAdmin = async (db, info) =>
+        {
+            if (existingOnAdmin != null) await existingOnAdmin(db, info);
+            var forms = await db.QueryListAsync<SysFormDef>(f => f.Status == "Disabled");
+            HashSet<string> disabledUrls = [.. forms.Where(d => !string.IsNullOrWhiteSpace(d.PageUrl)).Select(d => d.PageUrl!)];
+            if (disabledUrls.Count > 0)
+                info.UserMenus?.RemoveAll(m => disabledUrls.Contains(m.Url));
+        };
     }
 }

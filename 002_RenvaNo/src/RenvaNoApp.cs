@@ -16,6 +16,11 @@ public static class RenvaNoApp
     public const string AppName = "HAHA信息管理系统";
 
     /// <summary>
+    /// 菜单加载任务，布局组件首次渲染后等待其完成再刷新菜单；未设置时为已完成的任务。
+    /// </summary>
+    public static Task MenuLoadTask { get; set; } = Task.CompletedTask;
+
+    /// <summary>
     /// Adds the host app's own stylesheet, separate from the module styles registered in AppModule.
     /// </summary>
     public static void ConfigUI()
@@ -72,6 +77,14 @@ public static class RenvaNoApp
                     CreateBy = info.AdminName,
                     CreateTime = DateTime.Now
                 });
+            }
+            else if (string.IsNullOrWhiteSpace(existForm.EntityType))
+            {
+                // Existing rows are patched only when EntityType is blank, and then PageUrl is
+                // reset too. Rows that already have an EntityType keep their own route.
+                existForm.EntityType = f.Type;
+                existForm.PageUrl = f.Route;
+                await db.SaveAsync(existForm);
             }
 
             // ---- 为每个表单创建对应的流程定义 ----

@@ -101,6 +101,9 @@ class ApprovalClient : ClientBase, IApprovalService
 
     public Task<List<SysFormDef>> GetEnabledFormDefsAsync()
         => Http.GetAsync<List<SysFormDef>>("/Approval/GetEnabledFormDefs");
+
+    public Task<List<SysFormDef>> GetAllFormDefsAsync()
+        => Http.GetAsync<List<SysFormDef>>("/Approval/GetAllFormDefs");
     #endregion
 
     #region 表单数据

@@ -300,6 +300,13 @@ internal class ApprovalService(Context context) : ServiceBase(context), IApprova
         return await Database.QueryListAsync<SysFormDef>(f => f.Status == "Enabled");
     }
     /// <summary>
+    /// 获取所有表单定义列表。
+    /// </summary>
+    public async Task<List<SysFormDef>> GetAllFormDefsAsync()
+    {
+        return await Database.QueryListAsync<SysFormDef>();
+    }
+    /// <summary>
     /// 分页查询表单数据。
     /// </summary>
     /// <param name="criteria">查询条件。</param>

@@ -145,6 +145,23 @@ class BusinessTripForm : FlowFormBase<BusinessTripRequest>
         Model.AddRow().AddColumn(f => f.EstimatedAmount);
         Model.AddRow().AddColumn(f => f.Purpose, c => { c.Type = FieldType.TextArea; c.Rows = 3; });
         Model.AddRow().AddColumn(f => f.Attachments, c => c.Type = FieldType.File);
+
+        // Days is recalculated whenever either date changes, as long as both dates are filled. It
+        // is counted inclusively, so 2024-05-01 to 2024-05-03 gives 3, and the same date twice
+        // gives 1.
+        Model.OnFieldChanged = (field) =>
+        {
+            if (field == nameof(BusinessTripRequest.StartDate) || field == nameof(BusinessTripRequest.EndDate))
+            {
+                if (Model.Data.StartDate.HasValue && Model.Data.EndDate.HasValue)
+                {
+                    // An end date earlier than the start date gives 0 or a negative count. Nothing
+                    // here rejects that.
+                    var days = (Model.Data.EndDate.Value - Model.Data.StartDate.Value).Days + 1;
+                    Model.Data.Days = days;
+                }
+            }
+        };
     }
 
     protected override async Task OnAfterRenderAsync(bool firstRender)

@@ -1,50 +1,48 @@
+using Known;
+using Known.Blazor;
+using Known.Entities;
+using Known.Extensions;
 using RenvaNo.Entities;
 using RenvaNo.Entities.OA;
 using RenvaNo.Services.OA;
-using Known;
-using Known.Blazor;
-using Known.Extensions;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 
 namespace RenvaNo.Pages.OA;
 
 /// <summary>
-/// 采购申请列表。
+/// Purchase request list page. Rows open in PurchaseForm; edit and submit are allowed only for
+/// "Draft" or "Fail" rows, and delete is refused for "Verifing" rows.
 /// </summary>
 [Route("/oa/purchase")]
-[Menu("OABG", "采购申请", "shopping-cart", 27)]
+[Menu("OABG", "采购申请", "shopping", 26)]
 public class PurchaseList : BaseTablePage<PurchaseRequest>
 {
-    /// <summary>
-    /// Assigned in OnInitPageAsync before any action can run; the null-forgiving default only
-    /// satisfies the compiler.
-    /// </summary>
-    private IOAService Service = null!;
+    private IOAService Service = default!;
 
     protected override async Task OnInitPageAsync()
     {
         await base.OnInitPageAsync();
         Service = await CreateServiceAsync<IOAService>();
-
-        // Editing is forced through the Edit action so the Draft/Fail rule holds.
+        // Inline cell editing is turned off, so every change goes through PurchaseForm and the
+        // status checks in Edit.
         Table.EnableEdit = false;
         Table.FormType = typeof(PurchaseForm);
-        Table.Form = new FormInfo { Width = 800, SmallLabel = true };
+        Table.Form = new() { Width = 800, SmallLabel = true };
         Table.OnQuery = Service.QueryPurchasesAsync;
 
         Table.AddColumn(c => c.PurchaseNo).Width(130).Fixed("left");
-        Table.AddColumn(c => c.ItemName).Width(150);
         Table.AddColumn(c => c.ApplyName).Width(80);
         Table.AddColumn(c => c.Department).Width(120);
-        Table.AddColumn(c => c.PurchaseType).Width(80).Template((b, r) => b.Tag(r.PurchaseType));
-        Table.AddColumn(c => c.Quantity).Width(70).Align("center");
-        Table.AddColumn(c => c.Unit).Width(50).Align("center");
-        // Only the estimated total is listed; unit price is visible on the form.
-        Table.AddColumn(c => c.EstimatedAmount).Width(100).Align("right");
-        // Uses LeaveStatus names and colours, so purchase BizStatus shares its code set.
-        Table.AddColumn(c => c.BizStatus).Width(80).Template((b, r) =>
-            b.Tag(LeaveStatus.GetName(r.BizStatus), LeaveStatus.GetColor(r.BizStatus)));
+        Table.AddColumn(c => c.ItemName).Width(120);
+        Table.AddColumn(c => c.PurchaseType).Width(70).Template((b, r) => b.Tag(r.PurchaseType));
+        Table.AddColumn(c => c.Quantity).Width(60).Align("right");
+        Table.AddColumn(c => c.Unit).Width(60);
+        Table.AddColumn(c => c.EstimatedAmount).Width(90).Align("right");
+        // Status text and colour come from LeaveStatus, so status codes must match the ones it
+        // knows.
+        Table.AddColumn(c => c.BizStatus).Width(80).Template((b, r) => b.Tag(LeaveStatus.GetName(r.BizStatus), LeaveStatus.GetColor(r.BizStatus)));
+        // A null ApplyTime shows as an empty cell rather than throwing.
         Table.AddColumn(c => c.ApplyTime).Width(150).Template((b, r) => b.Text(r.ApplyTime?.ToString("yyyy-MM-dd HH:mm") ?? ""));
     }
 
@@ -54,22 +52,26 @@ public class PurchaseList : BaseTablePage<PurchaseRequest>
         Table.NewForm(Service.SavePurchaseAsync, new PurchaseRequest());
     }
 
+    /// <summary>
+    /// Opening the form has to wait until after the first render; the "?new=1" check runs once, so
+    /// a later refresh of the same URL on this live page does not open it again.
+    /// </summary>
     protected override async Task OnAfterRenderAsync(bool firstRender)
     {
         await base.OnAfterRenderAsync(firstRender);
-        // Runs once after the table exists, so a "?new=1" link opens a blank purchase form
-        // directly.
-        if (firstRender)
+        // This is a plain substring match on the whole URI, so "?new=1" has to be the first query
+        // parameter.
+        if (firstRender && Navigation.Uri.Contains("?new=1"))
         {
-            if (Navigation.Uri.Contains("?new=1"))
-                New();
+            New();
         }
     }
 
     [Action]
     public void Edit(PurchaseRequest row)
     {
-        // Only "Draft" or "Fail" rows may be edited; a null or any other status is refused.
+        // Only draft or returned rows can change. A row in any other state, including a null or
+        // unknown one, is refused.
         if (row.BizStatus != "Draft" && row.BizStatus != "Fail")
         {
             UI.Warning("只有草稿或退回状态的单据才能编辑");
@@ -81,7 +83,7 @@ public class PurchaseList : BaseTablePage<PurchaseRequest>
     [Action]
     public void Delete(PurchaseRequest row)
     {
-        // Deletion is blocked only for "Verifing"; the string must match the stored code exactly.
+        // Only rows under review are blocked, so approved or returned rows can still be deleted.
         if (row.BizStatus == "Verifing")
         {
             UI.Warning("审批中的单据不能删除");
@@ -93,26 +95,26 @@ public class PurchaseList : BaseTablePage<PurchaseRequest>
     [Action]
     public async Task Submit(PurchaseRequest row)
     {
-        // Same gate as editing: a request can be sent for approval only from Draft or after being
-        // returned.
+        // Uses the same draft-or-returned rule as Edit, so a row under review cannot be sent
+        // twice.
         if (row.BizStatus != "Draft" && row.BizStatus != "Fail")
         {
             UI.Warning("只有草稿或退回状态的单据才能提交");
             return;
         }
-        // Submission happens only on confirmation; on failure the service message is shown and the
-        // table is not reloaded.
         UI.Confirm("确定要提交审批吗？", async () =>
         {
-            var result = await Service.SubmitPurchaseAsync(row);
-            if (result.IsValid)
+            // The table is reloaded only after a valid result, so the row keeps its old status if
+            // submission fails.
+            var res = await Service.SubmitPurchaseAsync(row);
+            if (res.IsValid)
             {
                 UI.Success("提交成功");
                 await Table.RefreshAsync();
             }
             else
             {
-                UI.Error(result.Message);
+                UI.Error(res.Message);
             }
         });
     }
@@ -125,8 +127,8 @@ public class PurchaseList : BaseTablePage<PurchaseRequest>
 }
 
 /// <summary>
-/// Form for one purchase request; quantity, price and amount are separate inputs and none is
-/// derived from the others here.
+/// Form for one purchase request. The number, applicant and time are filled in only when the
+/// request is new.
 /// </summary>
 class PurchaseForm : FlowFormBase<PurchaseRequest>
 {
@@ -134,33 +136,49 @@ class PurchaseForm : FlowFormBase<PurchaseRequest>
     {
         await base.OnInitFormAsync();
         Model.SmallLabel = true;
-
-        Model.AddRow().AddColumn(f => f.PurchaseNo, c => { c.ReadOnly = true; });
-        // Options come from PurchaseType codes; the list shows the stored code as a tag.
-        Model.AddRow().AddColumn(f => f.PurchaseType, c => { c.Type = FieldType.Select; c.Codes = PurchaseType.GetCodes(); });
-        Model.AddRow().AddColumn(f => f.ItemName);
-        Model.AddRow().AddColumn(f => f.Quantity);
-        Model.AddRow().AddColumn(f => f.Unit);
-        Model.AddRow().AddColumn(f => f.EstimatedPrice);
-        Model.AddRow().AddColumn(f => f.EstimatedAmount);
-        Model.AddRow().AddColumn(f => f.Supplier);
-        Model.AddRow().AddColumn(f => f.ExpectedDate, c => { c.Type = FieldType.Date; });
-        Model.AddRow().AddColumn(f => f.Reason, c => { c.Type = FieldType.TextArea; c.Rows = 3; });
+        Model.AddRow()
+            .AddColumn(f => f.PurchaseNo, c => { c.ReadOnly = true; });
+        Model.AddRow()
+            .AddColumn(f => f.PurchaseType, c =>
+            {
+                c.Type = FieldType.Combo;
+                c.Codes = PurchaseType.GetCodes();
+            });
+        Model.AddRow()
+            .AddColumn(f => f.ItemName);
+        Model.AddRow()
+            .AddColumn(f => f.Quantity);
+        Model.AddRow()
+            .AddColumn(f => f.Unit);
+        Model.AddRow()
+            .AddColumn(f => f.EstimatedAmount);
+        Model.AddRow()
+            .AddColumn(f => f.RequiredDate, c => { c.Type = FieldType.Date; });
+        Model.AddRow()
+            .AddColumn(f => f.Supplier);
+        Model.AddRow()
+            .AddColumn(f => f.Reason, c => { c.Type = FieldType.TextArea; c.Rows = 3; });
+        Model.AddRow()
+            .AddColumn(f => f.Attachments, c => { c.Type = FieldType.File; });
     }
 
     protected override async Task OnAfterRenderAsync(bool firstRender)
     {
         await base.OnAfterRenderAsync(firstRender);
-        // Defaults apply only to new records and only once, after the model is bound.
+        // Runs once, on the first render of a new record, so reopening a saved request keeps its
+        // number and applicant.
         if (firstRender && Model.IsNew)
         {
-            // "CG", 14 digits of local time to the second, then 100 to 998: 19 characters; forms
-            // opened in the same second can collide.
+            // Example: "CG" + 20240305143015 + 512 gives CG20240305143015512. Next(100, 999)
+            // excludes 999, so the suffix is 100 to 998, and two requests created in the same
+            // second can still share a number.
             Model.Data.PurchaseNo = $"CG{DateTime.Now:yyyyMMddHHmmss}{Random.Shared.Next(100, 999)}";
-            // Null when no user is signed in, leaving the applicant fields empty.
+            // With no current user, the applicant name and account are left null.
             Model.Data.ApplyName = Context.CurrentUser?.Name;
             Model.Data.ApplyBy = Context.CurrentUser?.UserName;
             Model.Data.ApplyTime = DateTime.Now;
+            // The values are set after render, so a re-render is needed before they appear in the
+            // form.
             await StateChangedAsync();
         }
     }

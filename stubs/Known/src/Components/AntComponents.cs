@@ -49,14 +49,11 @@ public class TableColumn : Column<string>
     [Parameter] public object Value { get; set; }
     [CascadingParameter(Name = "KIsView")] public bool IsView { get; set; }
 
-    public override Task SetParametersAsync(ParameterView parameters)
+    protected override void OnParametersSet()
     {
-        parameters.TryGetValue<object>(nameof(Value), out var value);
-        var dict = parameters.ToDictionary().Where(p => p.Key != nameof(Value)).ToDictionary(p => p.Key, p => p.Value);
-        Value = value;
-        if (dict.TryGetValue("KIsView", out var isView) && isView is true)
-            dict[nameof(ChildContent)] = (RenderFragment)(b => b.AddContent(0, Value));
-        return base.SetParametersAsync(ParameterView.FromDictionary(dict));
+        if (IsView)
+            ChildContent = b => b.AddContent(0, Value);
+        base.OnParametersSet();
     }
 }
 

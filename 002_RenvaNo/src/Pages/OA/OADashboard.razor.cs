@@ -1,10 +1,10 @@
 using Microsoft.AspNetCore.Components.Web;
-using OA.Entities;
-using OA.Services;
-using OA.Views;
-using OA.Views.Approval;
+using RenvaNo.Entities;
+using RenvaNo.Entities.OA;
+using RenvaNo.Services;
+using RenvaNo.Services.OA;
 
-namespace OA.Pages;
+namespace RenvaNo.Pages.OA;
 
 /// <summary>
 /// OA 申请仪表盘

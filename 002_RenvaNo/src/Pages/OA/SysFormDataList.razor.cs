@@ -1,12 +1,12 @@
-using OA.Entities;
-using OA.Services;
+using RenvaNo.Entities;
+using RenvaNo.Services;
 using Known;
 using Known.Blazor;
 using Known.Components;
 using Known.Extensions;
 using Microsoft.AspNetCore.Components;
 
-namespace OA.Pages;
+namespace RenvaNo.Pages.OA;
 
 /// <summary>
 /// 表单数据列表页（按表单类型过滤）。

@@ -1,9 +1,9 @@
 using Known;
 using Known.Entities;
-using OA.Entities;
-using OA.Models;
+using RenvaNo.Entities;
+using RenvaNo.Models;
 
-namespace OA.Services;
+namespace RenvaNo.Services;
 
 /// <summary>
 /// 审批服务接口。

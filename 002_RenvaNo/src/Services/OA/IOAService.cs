@@ -1,8 +1,8 @@
 using Known;
 using Known.WorkFlows;
-using OA.Entities;
+using RenvaNo.Entities.OA;
 
-namespace OA.Services;
+namespace RenvaNo.Services.OA;
 
 /// <summary>
 /// OA业务服务接口。
