@@ -1,4 +1,6 @@
 using Finance;
+using RenvaNo;
+using RenvaNo.Components;
 using Known.Components;
 using Known.Data;
 using Known.Models;
@@ -42,22 +44,39 @@ public static class AppStart
         var dbPath = Path.Combine(contentRoot, configuration["Database"] ?? "App_Data/app.db");
         Directory.CreateDirectory(Path.GetDirectoryName(dbPath));
         Database.ConnectionString = $"Data Source={dbPath}";
-        Config.App.Id = FinanceApp.AppId;
-        Config.App.Name = FinanceApp.AppName;
+        Config.App.Id = RenvaNoApp.AppId;
+        Config.App.Name = RenvaNoApp.AppName;
         Config.App.IsTopMenu = true;
         Config.App.UploadPath = Path.Combine(contentRoot, configuration["UploadPath"] ?? "App_Data/UploadFiles");
 
         services.AddFinance();
+        services.AddRenvaNo();
+        RenvaNoApp.ConfigUI();
         services.AddKnown();
+        KRoutes.DefaultLayout = typeof(AppLayout);
     }
 
     /// <summary>
     /// Creates the tables; on first start adds the company and admin named in the settings and
-    /// seeds the modules.
+    /// seeds the modules; on every start runs the migrations.
     /// </summary>
-    public static Task<bool> InstallAsync(IConfiguration configuration)
+    public static async Task InstallAsync(IConfiguration configuration)
     {
         var info = configuration.GetSection("Install").Get<InstallInfo>() ?? new InstallInfo();
-        return KnownExtension.InstallAsync(info, FinanceApp.OnInstall);
+        await KnownExtension.InstallAsync(info, FinanceApp.OnInstall, RenvaNoApp.OnInstallFormDefs);
+        await AppMigrate.UpdateVersionAsync(new Database(SignIn.GetUser()));
+    }
+}
+
+/// <summary>
+/// The program's layout: RenvaNo's MenuLoadFix, which renders the framework layout around the page.
+/// </summary>
+public class AppLayout : LayoutComponentBase
+{
+    protected override void BuildRenderTree(RenderTreeBuilder builder)
+    {
+        builder.OpenComponent<MenuLoadFix>(0);
+        builder.AddComponentParameter(1, nameof(MenuLoadFix.BodyContent), Body);
+        builder.CloseComponent();
     }
 }

@@ -907,17 +907,16 @@ class FinanceService(Context context) : ServiceBase(context), IFinanceService
         foreach (var entry in periodEntries)
         {
             if (!cashIds.Contains(entry.AccountId)) continue;
-            // Counterparts include other cash accounts in the same voucher, so a transfer between
-            // two cash accounts is classified by those accounts' category.
-            var counterparts = periodEntries.Where(e => e.VoucherId == entry.VoucherId && e.Id != entry.Id).ToList();
+            // Counterparts leave out the other cash accounts in the same voucher, so a transfer
+            // between two cash accounts has none and is left out.
+            var counterparts = periodEntries.Where(e => e.VoucherId == entry.VoucherId && e.Id != entry.Id && !cashIds.Contains(e.AccountId)).ToList();
 
             var group = CategorizeCashEntry(entry, counterparts, GetCategory);
             if (group != null)
             {
-                // Inflows add the debit and outflows subtract the credit, so outflow groups hold
-                // negative values. For example, OpNet = opIn - opOut with opIn 100 and opOut -40
-                // gives 140.
-                groupValues[group] += entry.DebitAmount > 0 ? entry.DebitAmount : -entry.CreditAmount;
+                // Inflows add the debit and outflows add the credit, so each group holds a positive
+                // amount and the net rows subtract the outflow subtotal.
+                groupValues[group] += entry.DebitAmount > 0 ? entry.DebitAmount : entry.CreditAmount;
             }
         }
 
@@ -925,17 +924,17 @@ class FinanceService(Context context) : ServiceBase(context), IFinanceService
         foreach (var entry in yearEntries)
         {
             if (!cashIds.Contains(entry.AccountId)) continue;
-            var counterparts = yearEntries.Where(e => e.VoucherId == entry.VoucherId && e.Id != entry.Id).ToList();
+            var counterparts = yearEntries.Where(e => e.VoucherId == entry.VoucherId && e.Id != entry.Id && !cashIds.Contains(e.AccountId)).ToList();
 
             var group = CategorizeCashEntry(entry, counterparts, GetCategory);
             if (group != null)
             {
-                yearGroupValues[group] += entry.DebitAmount > 0 ? entry.DebitAmount : -entry.CreditAmount;
+                yearGroupValues[group] += entry.DebitAmount > 0 ? entry.DebitAmount : entry.CreditAmount;
             }
         }
 
         // Period beginning/ending balances
-        var cashBalances = await Database.QueryListAsync<FinBalance>(b => b.Year == year && cashIds.Contains(b.AccountId));
+        var cashBalances = await Database.QueryListAsync<FinBalance>(b => b.Year == year && b.Month == month && cashIds.Contains(b.AccountId));
         var beginBal = cashBalances.Sum(b => b.OpeningDebit - b.OpeningCredit);
         var endBal = cashBalances.Sum(b => b.ClosingDebit - b.ClosingCredit);
         groupValues["NetInc"] = endBal - beginBal;
@@ -1031,7 +1030,7 @@ class FinanceService(Context context) : ServiceBase(context), IFinanceService
 
         // Cash account entries only
         var cashEntries = periodEntries.Where(e => cashIds.Contains(e.AccountId))
-            .OrderBy(e => e.VoucherDate).ThenBy(e => e.VoucherNo).ThenBy(e => e.SortOrder).ToList();
+            .OrderBy(e => voucherDict[e.VoucherId].VoucherDate).ThenBy(e => voucherDict[e.VoucherId].VoucherNo).ThenBy(e => e.SortOrder).ToList();
 
         // Opening balance
         var openingBalance = (await Database.QueryListAsync<FinBalance>(b =>
@@ -1104,12 +1103,12 @@ class FinanceService(Context context) : ServiceBase(context), IFinanceService
             v.VoucherDate.Year == year && v.VoucherDate.Month == month &&
             (v.Status == VoucherStatus.Approved || v.Status == VoucherStatus.Posted));
         var voucherIds = vouchers.Select(v => v.Id).ToHashSet();
+        var voucherDict = vouchers.ToDictionary(v => v.Id);
 
         var allEntries = await Database.QueryListAsync<FinVoucherEntry>();
         var relevantEntries = allEntries.Where(e => voucherIds.Contains(e.VoucherId) && subIds.Contains(e.AccountId))
-            .OrderBy(e => e.VoucherDate).ThenBy(e => e.VoucherNo).ThenBy(e => e.SortOrder).ToList();
+            .OrderBy(e => voucherDict[e.VoucherId].VoucherDate).ThenBy(e => voucherDict[e.VoucherId].VoucherNo).ThenBy(e => e.SortOrder).ToList();
 
-        var voucherDict = vouchers.ToDictionary(v => v.Id);
         var acctDict = allAccounts.ToDictionary(a => a.Id, a => a);
 
         // Group entries by voucher
@@ -1137,10 +1136,10 @@ class FinanceService(Context context) : ServiceBase(context), IFinanceService
                 if (acct != null && row.ContainsKey(acct.Name))
                 {
                     // A debit is used when it is above zero, otherwise the credit. Both count
-                    // positively in SubTotal, and a later entry for the same account in the
-                    // voucher overwrites the cell but is still added to the total.
+                    // positively, and entries for the same account in the voucher add up in its
+                    // cell as in SubTotal.
                     var amount = entry.DebitAmount > 0 ? entry.DebitAmount : entry.CreditAmount;
-                    row[acct.Name] = amount;
+                    row[acct.Name] = (decimal)row[acct.Name]! + amount;
                     rowTotal += amount;
                 }
             }
@@ -1236,10 +1235,10 @@ class FinanceService(Context context) : ServiceBase(context), IFinanceService
                 nextBal.OpeningCredit = bal.ClosingCredit;
                 nextBal.CurrentDebit = 0;
                 nextBal.CurrentCredit = 0;
-                // Year totals carry the closed month's activity forward by adding it to the
-                // running year totals.
-                nextBal.YearDebit = bal.YearDebit + bal.CurrentDebit;
-                nextBal.YearCredit = bal.YearCredit + bal.CurrentCredit;
+                // Year totals already include the closed month's activity, so they carry forward
+                // unchanged.
+                nextBal.YearDebit = bal.YearDebit;
+                nextBal.YearCredit = bal.YearCredit;
                 nextBal.ClosingDebit = nextBal.OpeningDebit;
                 nextBal.ClosingCredit = nextBal.OpeningCredit;
                 await d.SaveAsync(nextBal);

@@ -14,6 +14,32 @@ public class AppInfo
     public bool IsTopMenu { get; set; }
     public string WebRoot { get; set; }
     public string UploadPath { get; set; }
+    public LayoutType Layout { get; set; }
+}
+
+/// <summary>
+/// 布局类型。
+/// </summary>
+public enum LayoutType { Default, Side, Semi }
+
+/// <summary>
+/// 当前用户的管理信息，含可访问的菜单。
+/// </summary>
+public class AdminInfo
+{
+    public UserInfo User { get; set; }
+    public List<MenuInfo> UserMenus { get; set; } = [];
+}
+
+/// <summary>
+/// 核心配置。
+/// </summary>
+public static class CoreConfig
+{
+    /// <summary>
+    /// 构建当前用户的管理信息（菜单）时调用的钩子。
+    /// </summary>
+    public static Func<Data.Database, AdminInfo, Task> OnAdmin { get; set; }
 }
 
 /// <summary>
@@ -29,8 +55,14 @@ public class MenuInfo
     public string Url { get; set; }
     public int Sort { get; set; }
     public bool Visible { get; set; } = true;
+    public object Data { get; set; }
     public MenuInfo Parent { get; set; }
-    public List<MenuInfo> Children { get; } = [];
+    public List<MenuInfo> Children { get; set; } = [];
+
+    /// <summary>
+    /// 取得菜单附带的数据。
+    /// </summary>
+    public T DataAs<T>() => Data is T t ? t : default;
 }
 
 /// <summary>

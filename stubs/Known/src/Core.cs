@@ -2,6 +2,7 @@
 // that the modules call. Written from the callers in this repository.
 using System.Linq.Expressions;
 using System.Text.Json;
+using Microsoft.Extensions.DependencyInjection;
 
 namespace Known;
 
@@ -37,6 +38,11 @@ public class QueryInfo
 }
 
 /// <summary>
+/// 查询类型。
+/// </summary>
+public enum QueryType { Contain, Equal }
+
+/// <summary>
 /// 分页查询条件。
 /// </summary>
 public class PagingCriteria
@@ -53,6 +59,15 @@ public class PagingCriteria
     {
         var value = Query?.FirstOrDefault(q => q.Id == id)?.Value;
         return Utils.ConvertTo<T>(value);
+    }
+
+    /// <summary>
+    /// 设置查询条件值和查询类型，已存在则覆盖。
+    /// </summary>
+    public void SetQuery(string id, QueryType type, string value)
+    {
+        SetQuery(id, value);
+        Query.First(q => q.Id == id).Type = type.ToString();
     }
 
     /// <summary>
@@ -81,6 +96,7 @@ public class PagingCriteria
 public class PagingResult<T>
 {
     public PagingResult() { }
+    public PagingResult(List<T> pageData) : this(pageData?.Count ?? 0, pageData) { }
     public PagingResult(int totalCount, List<T> pageData, Dictionary<string, object> sums = null)
     {
         Sums = sums;
@@ -126,7 +142,8 @@ public class CodeInfo
 /// </summary>
 public enum FieldType
 {
-    Text, TextArea, Date, DateTime, Number, Switch, CheckBox, CheckList, RadioList, Select, Password, File, Custom
+    Text, TextArea, Date, DateTime, Number, Integer, Switch, CheckBox, CheckList, RadioList, Select, Password, File, Upload,
+    Hidden, ComboBox, ComboBoxInput, Combo, Input, Custom
 }
 
 /// <summary>
@@ -165,7 +182,10 @@ public class ColumnInfo
     public string Placeholder { get; set; }
     public uint Rows { get; set; }
     public int Width { get; set; }
-    public int Span { get; set; }
+    public int? Span { get; set; }
+    public string CustomField { get; set; }
+    public Dictionary<string, object> Attributes { get; set; } = [];
+    public RenderFragment Template { get; set; }
     public string Fixed { get; set; }
     public string Align { get; set; }
     public string DefaultSort { get; set; }
@@ -224,7 +244,10 @@ public class ActionAttribute : Attribute
 /// 服务特性，标记的类注册到依赖注入。
 /// </summary>
 [AttributeUsage(AttributeTargets.Class)]
-public class ServiceAttribute : Attribute { }
+public class ServiceAttribute(ServiceLifetime lifetime = ServiceLifetime.Scoped) : Attribute
+{
+    public ServiceLifetime Lifetime { get; } = lifetime;
+}
 
 /// <summary>
 /// WebApi特性，标记的服务通过HTTP提供。
@@ -236,7 +259,57 @@ public class WebApiAttribute : Attribute { }
 /// 客户端特性，标记的类为服务的HTTP客户端。
 /// </summary>
 [AttributeUsage(AttributeTargets.Class)]
-public class ClientAttribute : Attribute { }
+public class ClientAttribute(ServiceLifetime lifetime = ServiceLifetime.Scoped) : Attribute
+{
+    public ServiceLifetime Lifetime { get; } = lifetime;
+}
+
+/// <summary>
+/// 表单栏位特性，Type 为字段类型名称。
+/// </summary>
+[AttributeUsage(AttributeTargets.Property)]
+public class FormAttribute : Attribute
+{
+    public string Type { get; set; }
+}
+
+/// <summary>
+/// 匿名访问特性，标记的页面无需登录。
+/// </summary>
+[AttributeUsage(AttributeTargets.Class)]
+public class AnonymousAttribute : Attribute { }
+
+/// <summary>
+/// 组件权限校验结果。
+/// </summary>
+public class ActiveInfo
+{
+    public bool IsValid { get; set; }
+}
+
+/// <summary>
+/// 需要权限校验的组件。
+/// </summary>
+public interface IAuthComponent
+{
+    ActiveInfo ValidateAuth();
+}
+
+/// <summary>
+/// 进程内事件总线。
+/// </summary>
+public static class EventBus
+{
+    /// <summary>
+    /// 事件发布时调用。
+    /// </summary>
+    public static event Action<string, object> Published;
+
+    /// <summary>
+    /// 发布事件给进程内的订阅者。
+    /// </summary>
+    public static void Publish(string name, object data) => Published?.Invoke(name, data);
+}
 
 /// <summary>
 /// 代码表缓存。

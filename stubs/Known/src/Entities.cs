@@ -40,6 +40,24 @@ namespace Known
         public bool IsNew { get; set; }
 
         /// <summary>
+        /// 按 Required 和 MaxLength 特性校验实体。
+        /// </summary>
+        public Result Validate(Context context = null)
+        {
+            foreach (var p in GetType().GetProperties())
+            {
+                var value = p.GetValue(this);
+                var name = Utils.GetDisplayName(p);
+                if (p.GetCustomAttributes(typeof(System.ComponentModel.DataAnnotations.RequiredAttribute), true).Length > 0 && string.IsNullOrWhiteSpace(value?.ToString()))
+                    return Result.Error($"{name}不能为空！");
+                var max = p.GetCustomAttributes(typeof(System.ComponentModel.DataAnnotations.MaxLengthAttribute), true).FirstOrDefault() as System.ComponentModel.DataAnnotations.MaxLengthAttribute;
+                if (max != null && value is string text && text.Length > max.Length)
+                    return Result.Error($"{name}不能超过{max.Length}个字符！");
+            }
+            return Result.Success("");
+        }
+
+        /// <summary>
         /// 用另一实体的栏位值填充本实体。
         /// </summary>
         public void FillModel(object info)
@@ -84,6 +102,87 @@ namespace Known.Entities
         public bool Enabled { get; set; } = true;
         public string Role { get; set; }
         public string Note { get; set; }
+    }
+
+    /// <summary>
+    /// 系统角色。
+    /// </summary>
+    [DisplayName("角色")]
+    public class SysRole : EntityBase
+    {
+        public string Name { get; set; }
+        public bool Enabled { get; set; } = true;
+        public string Note { get; set; }
+    }
+
+    /// <summary>
+    /// 用户角色关系。
+    /// </summary>
+    [DisplayName("用户角色")]
+    public class SysUserRole : EntityBase
+    {
+        public string UserId { get; set; }
+        public string RoleId { get; set; }
+    }
+
+    /// <summary>
+    /// 组织架构。
+    /// </summary>
+    [DisplayName("组织架构")]
+    public class SysOrganization : EntityBase
+    {
+        public string ParentId { get; set; }
+        public string Code { get; set; }
+        public string Name { get; set; }
+        public string ManagerId { get; set; }
+        public string Note { get; set; }
+    }
+
+    /// <summary>
+    /// 数据字典。
+    /// </summary>
+    [DisplayName("数据字典")]
+    public class SysDictionary : EntityBase
+    {
+        public string Category { get; set; }
+        public string Code { get; set; }
+        public string Name { get; set; }
+        public int Sort { get; set; }
+        public bool Enabled { get; set; } = true;
+    }
+
+    /// <summary>
+    /// 系统模块。
+    /// </summary>
+    [DisplayName("模块")]
+    public class SysModule : EntityBase
+    {
+        public string ParentId { get; set; }
+        public string Code { get; set; }
+        public string Name { get; set; }
+        public string Url { get; set; }
+        public int Sort { get; set; }
+        public bool Enabled { get; set; } = true;
+    }
+
+    /// <summary>
+    /// 角色模块关系。
+    /// </summary>
+    [DisplayName("角色模块")]
+    public class SysRoleModule : EntityBase
+    {
+        public string RoleId { get; set; }
+        public string ModuleId { get; set; }
+    }
+
+    /// <summary>
+    /// 系统配置，如数据库升级版本。
+    /// </summary>
+    [DisplayName("系统配置")]
+    public class SysConfig : EntityBase
+    {
+        public string ConfigKey { get; set; }
+        public string ConfigValue { get; set; }
     }
 
     /// <summary>

@@ -20,7 +20,11 @@ namespace Known
         public string OrgNo { get; set; }
         public string OrgName { get; set; }
         public string Role { get; set; }
-        public bool IsAdmin { get; set; }
+
+        /// <summary>
+        /// 是否为管理员。
+        /// </summary>
+        public bool IsAdmin() => UserName == SignIn.AdminName;
     }
 
     /// <summary>
@@ -47,17 +51,16 @@ namespace Known
     }
 
     /// <summary>
-    /// 待保存的附件，文件存放于上传路径下。
+    /// 待保存的附件，文件存放于上传路径下的 类型/业务ID 目录。
     /// </summary>
     public class AttachFile
     {
-        public AttachFile(FileDataInfo file, string typeName, string bizPath = null)
+        public AttachFile(FileDataInfo file, string typeName, string bizId = null)
         {
             File = file;
             Category1 = typeName;
-            var dir = Path.Combine(typeName ?? "Files", bizPath ?? "");
             FileName = $"{Utils.GetNextId()}{System.IO.Path.GetExtension(file.Name)}";
-            FilePath = Path.Combine(dir, FileName);
+            FilePath = System.IO.Path.Combine(typeName ?? "Files", bizId ?? "", FileName);
         }
 
         public FileDataInfo File { get; }
@@ -66,30 +69,23 @@ namespace Known
         public string FilePath { get; }
 
         /// <summary>
-        /// 取得文件的访问地址。
+        /// 保存文件，path 为物理路径，默认为上传路径下的 FilePath。
         /// </summary>
-        public string Url => Config.GetFileUrl(FilePath);
-
-        /// <summary>
-        /// 保存文件到上传路径。
-        /// </summary>
-        public async Task SaveAsync()
+        public async Task SaveAsync(string path = null)
         {
-            var path = Config.GetUploadPath(FilePath);
+            path ??= Config.GetUploadPath(FilePath);
             Directory.CreateDirectory(System.IO.Path.GetDirectoryName(path));
             await System.IO.File.WriteAllBytesAsync(path, File.Bytes ?? []);
         }
 
         /// <summary>
-        /// 删除附件的物理文件。
+        /// 删除附件的物理文件，files 为上传路径下的相对路径。
         /// </summary>
-        public static void DeleteFiles(List<SysFile> files)
+        public static void DeleteFiles(List<string> files)
         {
-            if (files == null)
-                return;
-            foreach (var item in files)
+            foreach (var item in files ?? [])
             {
-                var path = Config.GetUploadPath(item.Path);
+                var path = Config.GetUploadPath(item);
                 if (System.IO.File.Exists(path))
                     System.IO.File.Delete(path);
             }
@@ -103,6 +99,18 @@ namespace Known
     {
         public static string GetGuid() => Guid.NewGuid().ToString("N");
         public static string GetNextId() => Guid.NewGuid().ToString("N");
+
+        /// <summary>
+        /// 按前缀和当前最大单号取得下一个单号，如 prefix0001 的下一个为 prefix0002。
+        /// </summary>
+        public static string GetMaxFormNo(string prefix, string maxNo)
+        {
+            var no = 1;
+            if (!string.IsNullOrEmpty(maxNo) && maxNo.Length > prefix.Length && int.TryParse(maxNo[prefix.Length..], out var last))
+                no = last + 1;
+            var length = string.IsNullOrEmpty(maxNo) ? 4 : Math.Max(4, maxNo.Length - prefix.Length);
+            return prefix + no.ToString().PadLeft(length, '0');
+        }
 
         /// <summary>
         /// 将对象转换为指定类型，失败时返回默认值。
@@ -192,6 +200,12 @@ namespace Known.Extensions
     public static class FileExtension
     {
         /// <summary>
+        /// 取得字典的值，不存在时返回空。
+        /// </summary>
+        public static object GetValue(this IDictionary<string, object> dict, string key) =>
+            dict != null && dict.TryGetValue(key, out var value) ? value : null;
+
+        /// <summary>
         /// 取得表单中指定字段的待保存附件。
         /// </summary>
         public static List<AttachFile> GetAttachFiles(this Dictionary<string, List<FileDataInfo>> files, string key, string typeName, string bizPath = null)
@@ -201,4 +215,12 @@ namespace Known.Extensions
             return items.Select(f => new AttachFile(f, typeName, bizPath)).ToList();
         }
     }
+}
+
+namespace Known.Pages.Home
+{
+    /// <summary>
+    /// 首页图表数据。
+    /// </summary>
+    public class ChartDataInfo { }
 }

@@ -48,6 +48,23 @@ namespace Known
     }
 
     /// <summary>
+    /// 消息推送服务的替身：在进程内把消息交给订阅者，没有订阅者时不做任何事。
+    /// </summary>
+    public class NotifyService : Services.INotifyService
+    {
+        /// <summary>
+        /// 推送消息时调用，参数为用户名、方法名和数据。
+        /// </summary>
+        public static event Action<string, string, object> Sent;
+
+        public Task SendAsync(string userName, string method, object data)
+        {
+            Sent?.Invoke(userName, method, data);
+            return Task.CompletedTask;
+        }
+    }
+
+    /// <summary>
     /// 登录的替身：不做身份验证，以安装时创建的管理员作为当前用户。
     /// </summary>
     public static class SignIn
@@ -77,8 +94,7 @@ namespace Known
             AppId = user.AppId,
             CompNo = user.CompNo,
             OrgNo = user.OrgNo,
-            Role = user.Role,
-            IsAdmin = true
+            Role = user.Role
         };
     }
 }
@@ -112,5 +128,16 @@ namespace Known.Extensions
             response.EnsureSuccessStatusCode();
             return await response.Content.ReadFromJsonAsync<Result>(Json.Options);
         }
+    }
+}
+
+namespace Known.Services
+{
+    /// <summary>
+    /// 消息推送服务。
+    /// </summary>
+    public interface INotifyService
+    {
+        Task SendAsync(string userName, string method, object data);
     }
 }

@@ -58,7 +58,13 @@ public class ColumnBuilder<TItem>(ColumnInfo column)
     public ColumnBuilder<TItem> DefaultAscend() { Column.DefaultSort = "asc"; return this; }
     public ColumnBuilder<TItem> DefaultDescend() { Column.DefaultSort = "desc"; return this; }
     public ColumnBuilder<TItem> Template(Action<RenderTreeBuilder, TItem> template) { CellTemplate = template; return this; }
+    public ColumnBuilder<TItem> Template(Func<TItem, RenderFragment> template) { CellTemplate = (b, r) => b.AddContent(0, template(r)); return this; }
 }
+
+/// <summary>
+/// 表格栏位模式，Filter 时每个栏位都是查询条件。
+/// </summary>
+public enum TableColumnMode { Normal, Filter }
 
 /// <summary>
 /// 表格配置模型。
@@ -68,9 +74,10 @@ public class TableModel<TItem> where TItem : class, new()
     private readonly Dictionary<string, ColumnBuilder<TItem>> columns = [];
     internal Components.KTable<TItem> View { get; set; }
 
-    public TableModel(BaseComponent page)
+    public TableModel(BaseComponent page, TableColumnMode mode = TableColumnMode.Normal)
     {
         Page = page;
+        Mode = mode;
         Name = Utils.GetDisplayName(typeof(TItem));
         var methods = page.GetType().GetMethods(BindingFlags.Public | BindingFlags.Instance)
                           .Where(m => m.GetCustomAttribute<ActionAttribute>() != null).ToList();
@@ -81,6 +88,8 @@ public class TableModel<TItem> where TItem : class, new()
     }
 
     public BaseComponent Page { get; }
+    public TableColumnMode Mode { get; }
+    public Action OnResult { get; set; }
     public string Name { get; set; }
     public bool EnableEdit { get; set; } = true;
     public bool ShowPager { get; set; } = true;
@@ -122,9 +131,9 @@ public class TableModel<TItem> where TItem : class, new()
     public ColumnBuilder<TItem> AddColumn<TValue>(Expression<Func<TItem, TValue>> selector, bool isQuery = false)
     {
         var builder = Column(selector);
-        builder.Column.IsQuery = isQuery;
+        builder.Column.IsQuery = isQuery || Mode == TableColumnMode.Filter;
         QueryColumns.RemoveAll(c => c.Id == builder.Column.Id);
-        if (isQuery)
+        if (builder.Column.IsQuery)
             QueryColumns.Add(builder.Column);
         return builder;
     }
@@ -164,6 +173,11 @@ public class TableModel<TItem> where TItem : class, new()
     public void Delete(Func<List<TItem>, Task<Result>> action, TItem row) => DeleteRows(action, [row]);
 
     /// <summary>
+    /// 确认后删除一行数据。
+    /// </summary>
+    public void Delete(Func<TItem, Task<Result>> action, TItem row) => DeleteRows(rows => action(rows[0]), [row]);
+
+    /// <summary>
     /// 确认后删除选中的行数据。
     /// </summary>
     public void DeleteM(Func<List<TItem>, Task<Result>> action)
@@ -191,6 +205,7 @@ public class TableModel<TItem> where TItem : class, new()
             return;
         var model = new FormModel<TItem>(Page)
         {
+            Action = action,
             Title = $"{action}{Name}",
             Data = row,
             IsNew = isNew,

@@ -86,6 +86,11 @@ public class UIService(IMessageService message, ModalService modal)
         Changed?.Invoke();
     }
 
+    /// <summary>
+    /// 在对话框中显示表单模型的表单组件。
+    /// </summary>
+    public void ShowForm<TItem>(FormModel<TItem> model) where TItem : class, new() => model.Show();
+
     internal void Remove(DialogModel dialog)
     {
         Dialogs.Remove(dialog);

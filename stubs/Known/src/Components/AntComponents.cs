@@ -175,3 +175,60 @@ public class AntForm<TItem> : ComponentBase where TItem : class, new()
         builder.CloseElement();
     }
 }
+
+/// <summary>
+/// 多选框组，值为代码数组；表单中改变时写回同ID的字段。
+/// </summary>
+public class AntCheckboxGroup : ComponentBase
+{
+    [Parameter] public string Id { get; set; }
+    [Parameter] public string[] Value { get; set; }
+    [Parameter] public List<CodeInfo> Codes { get; set; }
+    [Parameter] public bool Disabled { get; set; }
+    [Parameter] public EventCallback<string[]> ValueChanged { get; set; }
+    [CascadingParameter(Name = "KSetField")] public Action<string, object> SetField { get; set; }
+
+    private async Task OnChangedAsync(string[] values)
+    {
+        Value = values;
+        SetField?.Invoke(Id, values);
+        await ValueChanged.InvokeAsync(values);
+    }
+
+    protected override void BuildRenderTree(RenderTreeBuilder builder)
+    {
+        builder.OpenComponent<CheckboxGroup<string>>(0);
+        builder.AddAttribute(1, "Value", Value ?? []);
+        builder.AddAttribute(2, "Disabled", Disabled);
+        builder.AddAttribute(3, "Options", (OneOf.OneOf<CheckboxOption<string>[], string[]>)(Codes ?? []).Select(c => new CheckboxOption<string> { Value = c.Code, Label = c.Name }).ToArray());
+        builder.AddAttribute(4, "ValueChanged", EventCallback.Factory.Create<string[]>(this, OnChangedAsync));
+        builder.CloseComponent();
+    }
+}
+
+/// <summary>
+/// 树组件，节点为 TreeModel 的菜单信息。
+/// </summary>
+public class AntTree : ComponentBase
+{
+    [Parameter] public TreeModel Model { get; set; }
+
+    private async Task OnClickAsync(TreeEventArgs<MenuInfo> e)
+    {
+        if (Model.OnNodeClick != null)
+            await Model.OnNodeClick(e.Node.DataItem);
+    }
+
+    protected override void BuildRenderTree(RenderTreeBuilder builder)
+    {
+        builder.OpenComponent<Tree<MenuInfo>>(0);
+        builder.AddAttribute(1, "DataSource", (IEnumerable<MenuInfo>)Model.Data);
+        builder.AddAttribute(2, "TitleExpression", (Func<TreeNode<MenuInfo>, string>)(n => n.DataItem.Name));
+        builder.AddAttribute(3, "KeyExpression", (Func<TreeNode<MenuInfo>, string>)(n => n.DataItem.Id));
+        builder.AddAttribute(4, "ChildrenExpression", (Func<TreeNode<MenuInfo>, IEnumerable<MenuInfo>>)(n => n.DataItem.Children));
+        builder.AddAttribute(5, "IsLeafExpression", (Func<TreeNode<MenuInfo>, bool>)(n => n.DataItem.Children.Count == 0));
+        builder.AddAttribute(6, "DefaultExpandAll", Model.ExpandRoot);
+        builder.AddAttribute(7, "OnClick", EventCallback.Factory.Create<TreeEventArgs<MenuInfo>>(this, OnClickAsync));
+        builder.CloseComponent();
+    }
+}

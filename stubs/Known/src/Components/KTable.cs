@@ -35,6 +35,7 @@ public class KTable<TItem> : ComponentBase where TItem : class, new()
         try
         {
             Model.Result = await Model.OnQuery(Model.BuildCriteria()) ?? new();
+            Model.OnResult?.Invoke();
         }
         catch (Exception ex)
         {

@@ -15,6 +15,7 @@ public class KUpload : ComponentBase
     [Parameter] public string Value { get; set; }
     [Parameter] public bool ReadOnly { get; set; }
     [Parameter] public bool IsButton { get; set; }
+    [Parameter] public bool IsImage { get; set; }
     [Parameter] public bool MultiFile { get; set; }
     [Parameter] public int MaxCount { get; set; }
     [Parameter] public int? MaxSize { get; set; }
@@ -59,8 +60,8 @@ public class KUpload : ComponentBase
             builder.OpenComponent<InputFile>(5);
             builder.AddAttribute(6, "style", "display:none");
             builder.AddAttribute(7, "multiple", max() > 1);
-            if (!string.IsNullOrEmpty(Accept))
-                builder.AddAttribute(8, "accept", Accept);
+            if (!string.IsNullOrEmpty(Accept) || IsImage)
+                builder.AddAttribute(8, "accept", Accept ?? "image/*");
             builder.AddAttribute(9, "OnChange", EventCallback.Factory.Create<InputFileChangeEventArgs>(this, OnChangeAsync));
             builder.CloseComponent();
             builder.CloseElement();

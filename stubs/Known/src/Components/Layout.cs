@@ -3,7 +3,7 @@
 using AntDesign;
 using Known.Blazor;
 
-namespace Known.Components
+namespace Known
 {
     /// <summary>
     /// 样式表注册。
@@ -26,13 +26,16 @@ namespace Known.Components
     {
         public static List<string> Items { get; } = [];
 
-        public static void AddScript(string url)
+        public static void AddScript(string url, string type = null)
         {
             if (!Items.Contains(url))
                 Items.Add(url);
         }
     }
+}
 
+namespace Known.Components
+{
     /// <summary>
     /// 输出已注册的样式表和脚本。
     /// </summary>
@@ -108,7 +111,7 @@ namespace Known.Layouts
     /// <summary>
     /// 主布局：顶部菜单、左侧菜单树和页面内容。
     /// </summary>
-    public class MainLayout : LayoutComponentBase
+    public class MainLayout : ComponentBase
     {
         private List<MenuInfo> menus = [];
         private MenuInfo top;
@@ -117,15 +120,18 @@ namespace Known.Layouts
         [Inject] public Context Context { get; set; }
 
         /// <summary>
-        /// 构建当前用户菜单时调用的钩子，可隐藏菜单。
+        /// 页面内容。
         /// </summary>
-        public static Func<Context, List<MenuInfo>, Task> OnBuildMenus { get; set; }
+        [Parameter] public RenderFragment ChildContent { get; set; }
 
         protected override async Task OnInitializedAsync()
         {
-            menus = Config.GetMenus();
-            if (OnBuildMenus != null)
-                await OnBuildMenus(Context, menus);
+            var info = new AdminInfo { User = Context.CurrentUser, UserMenus = Config.GetMenus() };
+            if (CoreConfig.OnAdmin != null)
+                await CoreConfig.OnAdmin(new Data.Database(Context.CurrentUser), info);
+            menus = info.UserMenus;
+            foreach (var item in menus)
+                item.Children.RemoveAll(c => !menus.Contains(c));
             var path = "/" + Navigation.ToBaseRelativePath(Navigation.Uri).Split('?')[0];
             var current = menus.FirstOrDefault(m => m.Url == path);
             while (current?.Parent != null && current.ParentId != "0")
@@ -155,7 +161,7 @@ namespace Known.Layouts
                     b2.CloseComponent();
                     b2.OpenComponent<Content>(4);
                     b2.AddAttribute(5, "Class", "kui-content");
-                    b2.AddAttribute(6, "ChildContent", Body);
+                    b2.AddAttribute(6, "ChildContent", ChildContent);
                     b2.CloseComponent();
                 }));
                 b.CloseComponent();
@@ -233,63 +239,15 @@ namespace Known.Layouts
     }
 }
 
-namespace Known.Extensions
+namespace Known.Layouts
 {
-    using System.Linq.Expressions;
+    /// <summary>
+    /// 侧边菜单布局，替身与主布局相同。
+    /// </summary>
+    public class SideLayout : MainLayout { }
 
     /// <summary>
-    /// 组件参数构建器。
+    /// 混合菜单布局，替身与主布局相同。
     /// </summary>
-    public class ComponentRenderer<T>(RenderTreeBuilder builder) where T : IComponent
-    {
-        private readonly Dictionary<string, object> parameters = [];
-
-        /// <summary>
-        /// 设置组件参数。
-        /// </summary>
-        public ComponentRenderer<T> Set<TValue>(Expression<Func<T, TValue>> selector, TValue value)
-        {
-            var body = selector.Body is UnaryExpression unary ? unary.Operand : selector.Body;
-            parameters[((MemberExpression)body).Member.Name] = value;
-            return this;
-        }
-
-        /// <summary>
-        /// 输出组件。
-        /// </summary>
-        public void Build()
-        {
-            builder.OpenComponent<T>(0);
-            builder.AddMultipleAttributes(1, parameters);
-            builder.CloseComponent();
-        }
-    }
-
-    /// <summary>
-    /// 组件构建扩展方法。
-    /// </summary>
-    public static class BuilderExtension
-    {
-        /// <summary>
-        /// 输出文本。
-        /// </summary>
-        public static void Text(this RenderTreeBuilder builder, string text) => builder.AddContent(0, text);
-
-        /// <summary>
-        /// 开始输出组件。
-        /// </summary>
-        public static ComponentRenderer<T> Component<T>(this RenderTreeBuilder builder) where T : IComponent => new(builder);
-
-        /// <summary>
-        /// 输出标签。
-        /// </summary>
-        public static void Tag(this RenderTreeBuilder builder, string text, string color = null)
-        {
-            builder.OpenComponent<Tag>(0);
-            if (!string.IsNullOrEmpty(color))
-                builder.AddAttribute(1, "Color", (OneOf.OneOf<TagColor, string>)color);
-            builder.AddAttribute(2, "ChildContent", (RenderFragment)(b => b.AddContent(0, text)));
-            builder.CloseComponent();
-        }
-    }
+    public class SemiLayout : MainLayout { }
 }

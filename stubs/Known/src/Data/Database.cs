@@ -14,7 +14,7 @@ namespace Known.Data;
 /// <summary>
 /// 数据库访问类。
 /// </summary>
-public partial class Database
+public partial class Database : IDisposable
 {
     private SqliteConnection connection;
     private SqliteTransaction transaction;
@@ -44,7 +44,9 @@ public partial class Database
         return list.FirstOrDefault();
     }
 
-    public async Task<List<T>> QueryListAsync<T>(Expression<Func<T, bool>> expression = null) where T : class, new()
+    public Task<List<T>> QueryListAsync<T>() where T : class, new() => QueryListAsync<T>((Expression<Func<T, bool>>)null);
+
+    public async Task<List<T>> QueryListAsync<T>(Expression<Func<T, bool>> expression) where T : class, new()
     {
         var list = await QueryListAsync<T>($"select * from {FormatName(typeof(T).Name)}");
         return expression == null ? list : list.Where(expression.Compile()).ToList();
@@ -102,6 +104,29 @@ public partial class Database
 
     public Task<int> DeleteAsync<T>(T entity) where T : EntityBase
         => ExecuteAsync($"delete from {FormatName(entity.GetType().Name)} where Id=@Id", new { entity.Id });
+
+    /// <summary>
+    /// 删除满足条件的实体，返回删除的行数。
+    /// </summary>
+    public async Task<int> DeleteAsync<T>(Expression<Func<T, bool>> expression) where T : EntityBase, new()
+    {
+        var count = 0;
+        foreach (var item in await QueryListAsync(expression))
+            count += await DeleteAsync<T>(item.Id);
+        return count;
+    }
+
+    /// <summary>
+    /// 创建查询构建器。
+    /// </summary>
+    public QueryBuilder<T> Query<T>() where T : class, new() => new(this);
+
+    /// <summary>
+    /// 在打开的数据库上执行操作。
+    /// </summary>
+    public Task QueryActionAsync(Func<Database, Task> action) => action(this);
+
+    public void Dispose() { }
 
     private void FillDefaults(EntityBase model, bool isNew)
     {
@@ -262,6 +287,19 @@ public partial class Database
         }
         setKey?.Invoke(bizId);
     }
+
+    /// <summary>
+    /// 删除业务数据的附件记录，并把附件文件路径加入 oldFiles 以便随后删除文件。
+    /// </summary>
+    public async Task DeleteFilesAsync(string bizId, List<string> oldFiles)
+    {
+        var files = await QueryListAsync<SysFile>(f => f.BizId == bizId);
+        foreach (var item in files)
+        {
+            oldFiles?.Add(item.Path);
+            await DeleteAsync<SysFile>(item.Id);
+        }
+    }
     #endregion
 
     #region Helpers
@@ -415,6 +453,28 @@ public partial class Database
             await ExecuteAsync($"alter table {table} add column {FormatName(column.Name)} {GetDbType(column.PropertyType)}");
     }
 
+    public Task CreateTableAsync<T>() => CreateTableAsync(typeof(T));
+
+    /// <summary>
+    /// 为实体表补充栏位，已存在时不做任何事。
+    /// </summary>
+    public Task AddTableFieldAsync<T>(Expression<Func<T, object>> selector) => CreateTableAsync(typeof(T));
+
+    /// <summary>
+    /// 按版本键执行升级：库中记录的时间早于 time 时执行 action 并记录 time。
+    /// </summary>
+    public async Task UpdateVersionAsync(string key, DateTime time, Func<Database, Task> action)
+    {
+        await CreateTableAsync<SysConfig>();
+        var config = await QueryAsync<SysConfig>(c => c.ConfigKey == key);
+        if (config != null && DateTime.TryParse(config.ConfigValue, out var last) && last >= time)
+            return;
+        await action(this);
+        config ??= new SysConfig { ConfigKey = key };
+        config.ConfigValue = time.ToString("yyyy-MM-dd HH:mm:ss");
+        await SaveAsync(config);
+    }
+
     /// <summary>
     /// 取得所有已注册程序集中的实体类型。
     /// </summary>
@@ -423,4 +483,34 @@ public partial class Database
         return Config.GetTypes().Where(t => t.IsClass && !t.IsAbstract && !t.IsGenericType && t.IsSubclassOf(typeof(EntityBase))).ToList();
     }
     #endregion
+}
+
+/// <summary>
+/// 查询构建器，条件和排序在内存中对表的行求值。
+/// </summary>
+public class QueryBuilder<T>(Database db) where T : class, new()
+{
+    private readonly List<Expression<Func<T, bool>>> wheres = [];
+    private readonly List<(Func<T, object> Key, bool Desc)> orders = [];
+
+    public QueryBuilder<T> Where(Expression<Func<T, bool>> expression) { wheres.Add(expression); return this; }
+    public QueryBuilder<T> OrderBy<TKey>(Expression<Func<T, TKey>> selector) { var f = selector.Compile(); orders.Add((x => f(x), false)); return this; }
+    public QueryBuilder<T> OrderByDescending<TKey>(Expression<Func<T, TKey>> selector) { var f = selector.Compile(); orders.Add((x => f(x), true)); return this; }
+
+    public async Task<T> FirstAsync() => (await ToListAsync()).FirstOrDefault();
+
+    public async Task<List<T>> ToListAsync()
+    {
+        IEnumerable<T> list = await db.QueryListAsync<T>();
+        foreach (var where in wheres)
+            list = list.Where(where.Compile());
+        IOrderedEnumerable<T> sorted = null;
+        foreach (var (key, desc) in orders)
+        {
+            sorted = sorted == null
+                ? (desc ? list.OrderByDescending(key) : list.OrderBy(key))
+                : (desc ? sorted.ThenByDescending(key) : sorted.ThenBy(key));
+        }
+        return (sorted ?? list).ToList();
+    }
 }
