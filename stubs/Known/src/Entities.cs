@@ -14,7 +14,6 @@ namespace Known
         {
             Id = Utils.GetNextId();
             CreateTime = DateTime.Now;
-            Version = 1;
             IsNew = true;
         }
 
@@ -24,12 +23,6 @@ namespace Known
         public string CreateBy { get; set; }
         [DisplayName("创建时间")]
         public DateTime CreateTime { get; set; }
-        [DisplayName("修改人")]
-        public string ModifyBy { get; set; }
-        [DisplayName("修改时间")]
-        public DateTime? ModifyTime { get; set; }
-        public int Version { get; set; }
-        public string Extension { get; set; }
         public string AppId { get; set; }
         public string CompNo { get; set; }
 

@@ -96,6 +96,8 @@ namespace Known.Extensions
         /// <summary>输出图标。</summary>
         public static void Icon(this RenderTreeBuilder builder, string icon)
         {
+            if (string.IsNullOrWhiteSpace(icon))
+                return;
             builder.OpenComponent<Icon>(0);
             builder.AddAttribute(1, "Type", icon);
             builder.CloseComponent();

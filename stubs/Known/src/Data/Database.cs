@@ -71,7 +71,7 @@ public partial class Database : IDisposable
     public async Task InsertAsync<T>(T entity) where T : class
     {
         if (entity is EntityBase model)
-            FillDefaults(model, true);
+            FillDefaults(model);
         var columns = GetColumns(entity.GetType());
         var names = string.Join(",", columns.Select(c => FormatName(c.Name)));
         var values = string.Join(",", columns.Select(c => "@" + c.Name));
@@ -90,7 +90,6 @@ public partial class Database : IDisposable
             return;
         }
 
-        FillDefaults(entity, false);
         var columns = GetColumns(entity.GetType()).Where(c => c.Name != nameof(EntityBase.Id)).ToList();
         var sets = string.Join(",", columns.Select(c => $"{FormatName(c.Name)}=@{c.Name}"));
         var param = columns.ToDictionary(c => c.Name, c => c.GetValue(entity));
@@ -128,21 +127,13 @@ public partial class Database : IDisposable
 
     public void Dispose() { }
 
-    private void FillDefaults(EntityBase model, bool isNew)
+    private void FillDefaults(EntityBase model)
     {
-        if (isNew)
-        {
-            model.CreateBy ??= User?.UserName;
-            if (model.CreateTime == default)
-                model.CreateTime = DateTime.Now;
-            model.AppId ??= Config.App.Id;
-            model.CompNo ??= User?.CompNo;
-        }
-        else
-        {
-            model.ModifyBy = User?.UserName;
-            model.ModifyTime = DateTime.Now;
-        }
+        model.CreateBy ??= User?.UserName;
+        if (model.CreateTime == default)
+            model.CreateTime = DateTime.Now;
+        model.AppId ??= Config.App.Id;
+        model.CompNo ??= User?.CompNo;
     }
     #endregion
 
