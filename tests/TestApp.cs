@@ -30,6 +30,18 @@ public sealed class TestApp : IDisposable
     }
 
     /// <summary>
+    /// A bUnit context whose services are the program's own, with AntDesign's script calls answered
+    /// loosely.
+    /// </summary>
+    public Bunit.BunitContext CreateBunit()
+    {
+        var ctx = new Bunit.BunitContext();
+        ctx.JSInterop.Mode = Bunit.JSRuntimeMode.Loose;
+        AppStart.AddApp(ctx.Services, Configuration, root);
+        return ctx;
+    }
+
+    /// <summary>
     /// Resolves a service in a new scope, as the signed-in admin.
     /// </summary>
     public T Get<T>() => Services.CreateScope().ServiceProvider.GetRequiredService<T>();
