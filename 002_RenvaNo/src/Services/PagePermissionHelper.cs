@@ -14,7 +14,7 @@ public static class PagePermissionHelper
 
         // Admin is matched only by the user name "admin", ignoring case, and sees every department
         // because the department filter is removed.
-        if (service.CurrentUser?.Name?.Equals("admin", StringComparison.OrdinalIgnoreCase) == true)
+        if (service.CurrentUser?.UserName?.Equals("admin", StringComparison.OrdinalIgnoreCase) == true)
         {
             if (!string.IsNullOrWhiteSpace(targetField) && criteria is not null)
                 criteria.RemoveQuery(targetField);

@@ -38,7 +38,7 @@ public class RenvaNoClient(HttpClient http) : ClientBase(http), IRenvaNoService
     public Task<Result> DeleteMonthAsync(string tableName, int month)
     {
         var url = $"?tableName={Uri.EscapeDataString(tableName ?? string.Empty)}&month={month}";
-        return Http.PostAsync("/RenvaNo/DeleteMonthAsync" + url, new { });
+        return Http.PostAsync("/RenvaNo/DeleteMonth" + url, new { });
     }
     public Task<Result> SaveEntityAsync<T>(UploadInfo<T> info, string fileFieldName, string fileGroupName) where T : EntityBase, new()
     {

@@ -26,6 +26,7 @@ namespace Known
             services.AddScoped(sp => new Context { CurrentUser = SignIn.GetUser() });
             services.AddScoped<UIService>();
             services.AddScoped<JSService>();
+            services.AddScoped<Known.Services.INotifyService, NotifyService>();
             foreach (var type in Config.GetTypes().Where(t => t.IsClass && !t.IsAbstract && t.GetCustomAttribute<ServiceAttribute>() != null))
             {
                 services.AddTransient(type);

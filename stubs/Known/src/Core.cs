@@ -204,7 +204,6 @@ public class FormInfo
 {
     public double? Width { get; set; }
     public bool SmallLabel { get; set; }
-    public bool Maximizable { get; set; }
 }
 
 /// <summary>

@@ -46,7 +46,7 @@ public static class WebApiExtension
         }
 
         var parameters = method.GetParameters();
-        var args = parameters.Select(p => GetArgument(context, p, body, parameters.Length)).ToArray();
+        var args = parameters.Select(p => GetArgument(context, p, body, parameters.Count(q => !context.Request.Query.ContainsKey(q.Name)))).ToArray();
         var task = (Task)method.Invoke(service, args);
         await task;
         var result = task.GetType().GetProperty("Result")?.GetValue(task);

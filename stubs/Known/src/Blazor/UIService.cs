@@ -15,7 +15,6 @@ public class DialogModel
 
     public string Title { get; set; }
     public double? Width { get; set; }
-    public bool Maximizable { get; set; }
     public RenderFragment Content { get; set; }
     public RenderFragment Footer { get; set; }
     public Func<Task> OnOk { get; set; }
@@ -45,7 +44,6 @@ public class UIService(IMessageService message, ModalService modal)
     public void Error(string text) => message.Error(text);
     public void Warning(string text) => message.Warning(text);
     public void Info(string text) => message.Info(text);
-    public void Toast(string text) => message.Info(text);
 
     /// <summary>
     /// 弹出确认框，确定后执行操作。

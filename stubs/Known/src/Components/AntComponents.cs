@@ -15,14 +15,8 @@ public class AntTextArea : TextArea { }
 /// <summary>数值输入框。</summary>
 public class AntDecimal : InputNumber<decimal?> { }
 
-/// <summary>整数输入框。</summary>
-public class AntInteger : InputNumber<int?> { }
-
 /// <summary>日期选择框。</summary>
 public class AntDatePicker : DatePicker<DateTime?> { }
-
-/// <summary>开关。</summary>
-public class AntSwitch : Switch { }
 
 /// <summary>代码表下拉框，值为代码，显示名称。</summary>
 public class AntSelectCode : Select<string, CodeInfo>

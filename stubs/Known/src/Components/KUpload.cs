@@ -16,7 +16,6 @@ public class KUpload : ComponentBase
     [Parameter] public bool ReadOnly { get; set; }
     [Parameter] public bool IsButton { get; set; }
     [Parameter] public bool IsImage { get; set; }
-    [Parameter] public bool MultiFile { get; set; }
     [Parameter] public int MaxCount { get; set; }
     [Parameter] public int? MaxSize { get; set; }
     [Parameter] public string Accept { get; set; }
@@ -26,7 +25,7 @@ public class KUpload : ComponentBase
     private async Task OnChangeAsync(InputFileChangeEventArgs e)
     {
         error = null;
-        var max = MaxCount > 0 ? MaxCount : (MultiFile ? 20 : 1);
+        var max = MaxCount > 0 ? MaxCount : 1;
         var maxBytes = (MaxSize ?? 50) * 1024L * 1024L;
         if (max == 1)
             files.Clear();
@@ -88,6 +87,6 @@ public class KUpload : ComponentBase
         }
         builder.CloseElement();
 
-        int max() => MaxCount > 0 ? MaxCount : (MultiFile ? 20 : 1);
+        int max() => MaxCount > 0 ? MaxCount : 1;
     }
 }

@@ -84,7 +84,6 @@ namespace Known.Components
                 builder.AddAttribute(2, "Visible", true);
                 builder.AddAttribute(3, "Width", (OneOf.OneOf<string, double>)(dialog.Width ?? 700));
                 builder.AddAttribute(4, "MaskClosable", false);
-                builder.AddAttribute(5, "Maximizable", dialog.Maximizable);
                 builder.AddAttribute(6, "DestroyOnClose", true);
                 builder.AddAttribute(7, "OnCancel", EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, () => dialog.CloseAsync()));
                 if (dialog.OnOk != null)
