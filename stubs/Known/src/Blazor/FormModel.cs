@@ -69,7 +69,11 @@ public class FormModel<TItem>(BaseComponent page, bool isAuto = true) where TIte
     public string Title { get; set; }
     public TItem Data { get; set; }
     public Type Type { get; set; }
-    public bool IsNew { get; set; }
+    private bool? isNew;
+    /// <summary>
+    /// 是否新增表单，未设置时按操作名称“新增”判断。
+    /// </summary>
+    public bool IsNew { get => isNew ?? Action == "新增"; set => isNew = value; }
     public bool IsView { get; set; }
     public bool SmallLabel { get; set; }
     public FormInfo Info { get; set; }
@@ -123,7 +127,6 @@ public class FormModel<TItem>(BaseComponent page, bool isAuto = true) where TIte
         {
             Title = Title ?? Action,
             Width = Info?.Width,
-            Maximizable = Info?.Maximizable == true,
             Content = b =>
             {
                 b.OpenComponent(0, Type);
