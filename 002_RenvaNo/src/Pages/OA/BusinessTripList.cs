@@ -91,6 +91,7 @@ public class BusinessTripList : BaseTablePage<BusinessTripRequest>
     /// <summary>
     /// 提交审批。
     /// </summary>
+    [Action]
     public async Task Submit(BusinessTripRequest row)
     {
         // This uses the same status rule as Edit, so a row that cannot be edited cannot be
@@ -121,6 +122,7 @@ public class BusinessTripList : BaseTablePage<BusinessTripRequest>
     /// <summary>
     /// 查看。
     /// </summary>
+    [Action]
     public void View(BusinessTripRequest row)
     {
         Table.ViewForm(row);

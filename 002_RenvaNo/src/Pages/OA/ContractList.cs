@@ -89,6 +89,7 @@ public class ContractList : BaseTablePage<ContractSigningRequest>
     /// <summary>
     /// 提交审批。
     /// </summary>
+    [Action]
     public async Task Submit(ContractSigningRequest row)
     {
         // Submitting follows the same status rule as Edit: only "Draft" or "Fail" rows can be sent
@@ -119,6 +120,7 @@ public class ContractList : BaseTablePage<ContractSigningRequest>
     /// <summary>
     /// 查看。
     /// </summary>
+    [Action]
     public void View(ContractSigningRequest row)
     {
         Table.ViewForm(row);
