@@ -43,7 +43,7 @@ internal class ApprovalService(Context context) : ServiceBase(context), IApprova
             var userIds = node.ApproverIds?.Split(',', StringSplitOptions.RemoveEmptyEntries) ?? [];
             foreach (var id in userIds)
             {
-                var user = await db.QueryByIdAsync<SysUser>(id);
+                var user = await db.QueryByIdAsync<SysUser>(id) ?? await db.QueryAsync<SysUser>(u => u.UserName == id);
                 if (user != null)
                     result.Add((user.UserName ?? user.Id, user.Name ?? user.UserName));
                 else

@@ -141,7 +141,7 @@ namespace Known
                     return text == "1" || text.Equals("true", StringComparison.OrdinalIgnoreCase);
                 if (target == typeof(DateTime))
                     return DateTime.Parse(text, System.Globalization.CultureInfo.InvariantCulture);
-                return System.Convert.ChangeType(value is string ? text : value, target, System.Globalization.CultureInfo.InvariantCulture);
+                return System.Convert.ChangeType(value is IConvertible ? value : text, target, System.Globalization.CultureInfo.InvariantCulture);
             }
             catch
             {

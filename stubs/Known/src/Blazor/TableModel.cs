@@ -56,7 +56,6 @@ public class ColumnBuilder<TItem>(ColumnInfo column)
     public ColumnBuilder<TItem> Category(string category, bool isQueryAll = false) { Column.Category = category; Column.IsQueryAll = isQueryAll; return this; }
     public ColumnBuilder<TItem> Visible(bool visible) { Column.IsVisible = visible; return this; }
     public ColumnBuilder<TItem> DefaultAscend() { Column.DefaultSort = "asc"; return this; }
-    public ColumnBuilder<TItem> DefaultDescend() { Column.DefaultSort = "desc"; return this; }
     public ColumnBuilder<TItem> Template(Action<RenderTreeBuilder, TItem> template) { CellTemplate = template; return this; }
     public ColumnBuilder<TItem> Template(Func<TItem, RenderFragment> template) { CellTemplate = (b, r) => b.AddContent(0, template(r)); return this; }
 }
@@ -71,7 +70,8 @@ public enum TableColumnMode { Normal, Filter }
 /// </summary>
 public class TableModel<TItem> where TItem : class, new()
 {
-    private readonly Dictionary<string, ColumnBuilder<TItem>> columns = [];
+    private readonly List<ColumnBuilder<TItem>> columns = [];
+    private readonly HashSet<ColumnBuilder<TItem>> added = [];
     internal Components.KTable<TItem> View { get; set; }
 
     public TableModel(BaseComponent page, TableColumnMode mode = TableColumnMode.Normal)
@@ -79,6 +79,8 @@ public class TableModel<TItem> where TItem : class, new()
         Page = page;
         Mode = mode;
         Name = Utils.GetDisplayName(typeof(TItem));
+        foreach (var property in typeof(TItem).GetProperties().Where(p => p.GetCustomAttribute<ColumnAttribute>() != null))
+            NewColumn(property);
         var methods = page.GetType().GetMethods(BindingFlags.Public | BindingFlags.Instance)
                           .Where(m => m.GetCustomAttribute<ActionAttribute>() != null).ToList();
         foreach (var method in methods.Where(m => m.GetParameters().Length == 0))
@@ -106,34 +108,41 @@ public class TableModel<TItem> where TItem : class, new()
     public PagingResult<TItem> Result { get; set; } = new();
     public PagingCriteria Criteria { get; } = new() { PageSize = 20 };
 
-    internal IEnumerable<ColumnBuilder<TItem>> Columns => columns.Values;
+    /// <summary>
+    /// 实体 [Column] 特性生成的栏位按属性顺序在前，页面添加的其他栏位按调用顺序在后。
+    /// </summary>
+    internal IEnumerable<ColumnBuilder<TItem>> Columns => columns;
     internal Dictionary<string, string> QueryValues { get; } = [];
 
     /// <summary>
-    /// 添加或取得栏位，实体栏位特性 IsQuery 为真时加入查询条件。
+    /// 取得栏位以便配置，没有时添加。
     /// </summary>
     public ColumnBuilder<TItem> Column<TValue>(Expression<Func<TItem, TValue>> selector)
     {
         var property = GetProperty(selector);
-        if (columns.TryGetValue(property.Name, out var builder))
-            return builder;
-        var column = new ColumnInfo(property);
-        builder = new ColumnBuilder<TItem>(column);
-        columns[property.Name] = builder;
-        if (column.IsQuery && QueryColumns.All(c => c.Id != column.Id))
-            QueryColumns.Add(column);
-        return builder;
+        return columns.FirstOrDefault(c => c.Column.Id == property.Name) ?? NewColumn(property);
     }
 
     /// <summary>
-    /// 添加栏位，isQuery 指定是否加入查询条件。
+    /// 添加栏位，isQuery 指定是否加入查询条件；特性生成的栏位就地配置，页面再次添加同一属性时另起一个栏位。
     /// </summary>
     public ColumnBuilder<TItem> AddColumn<TValue>(Expression<Func<TItem, TValue>> selector, bool isQuery = false)
     {
-        var builder = Column(selector);
+        var property = GetProperty(selector);
+        var builder = columns.FirstOrDefault(c => c.Column.Id == property.Name && !added.Contains(c)) ?? NewColumn(property);
+        added.Add(builder);
         builder.Column.IsQuery = isQuery || Mode == TableColumnMode.Filter;
-        QueryColumns.RemoveAll(c => c.Id == builder.Column.Id);
+        QueryColumns.RemoveAll(c => c.Id == property.Name);
         if (builder.Column.IsQuery)
+            QueryColumns.Add(builder.Column);
+        return builder;
+    }
+
+    private ColumnBuilder<TItem> NewColumn(PropertyInfo property)
+    {
+        var builder = new ColumnBuilder<TItem>(new ColumnInfo(property));
+        columns.Add(builder);
+        if (builder.Column.IsQuery && QueryColumns.All(c => c.Id != property.Name))
             QueryColumns.Add(builder.Column);
         return builder;
     }
