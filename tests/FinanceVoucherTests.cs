@@ -24,7 +24,7 @@ public class FinanceVoucherTests
         Assert.StartsWith("PZ", saved.VoucherNo);
         Assert.Equal([(1, 100m, 0m), (2, 0m, 100m)], saved.Entries.OrderBy(e => e.SortOrder).Select(e => (e.SortOrder, e.DebitAmount, e.CreditAmount)));
         Assert.Equal([1, 2, 3], await File.ReadAllBytesAsync(Assert.Single(Directory.GetFiles(Config.GetUploadPath("VoucherFiles")))));
-        Assert.Equal("发票.pdf", Assert.Single(await new Database().QueryListAsync<SysFile>(f => f.BizId == saved.Id)).SourceName);
+        Assert.Equal("发票.pdf", Assert.Single(await new Database().QueryListAsync<SysFile>(f => f.BizId == saved.Id)).Name);
     }
 
     [Fact]

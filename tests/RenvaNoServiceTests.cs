@@ -87,7 +87,7 @@ public class RenvaNoServiceTests
         var dev = new SysOrganization { Code = "D", Name = "研发部" };
         await db.InsertAsync(sales);
         await db.InsertAsync(dev);
-        await db.InsertAsync(new SysDictionary { Category = "RnPerm", Code = "1", Name = "销售部门" });
+        await db.InsertAsync(new SysDictionary { Category = "RnPerm", Name = "销售部门" });
 
         async Task<int> CountAs(string orgNo)
         {

@@ -12,7 +12,6 @@ public class AppInfo
     public string Id { get; set; }
     public string Name { get; set; }
     public bool IsTopMenu { get; set; }
-    public string WebRoot { get; set; }
     public string UploadPath { get; set; }
     public LayoutType Layout { get; set; }
 }

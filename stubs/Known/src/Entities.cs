@@ -85,16 +85,9 @@ namespace Known.Entities
     {
         public string OrgNo { get; set; }
         public string UserName { get; set; }
-        public string Password { get; set; }
         public string Name { get; set; }
-        public string EnglishName { get; set; }
-        public string Gender { get; set; }
-        public string Phone { get; set; }
-        public string Mobile { get; set; }
-        public string Email { get; set; }
         public bool Enabled { get; set; } = true;
         public string Role { get; set; }
-        public string Note { get; set; }
     }
 
     /// <summary>
@@ -104,8 +97,6 @@ namespace Known.Entities
     public class SysRole : EntityBase
     {
         public string Name { get; set; }
-        public bool Enabled { get; set; } = true;
-        public string Note { get; set; }
     }
 
     /// <summary>
@@ -124,11 +115,8 @@ namespace Known.Entities
     [DisplayName("组织架构")]
     public class SysOrganization : EntityBase
     {
-        public string ParentId { get; set; }
         public string Code { get; set; }
         public string Name { get; set; }
-        public string ManagerId { get; set; }
-        public string Note { get; set; }
     }
 
     /// <summary>
@@ -138,10 +126,7 @@ namespace Known.Entities
     public class SysDictionary : EntityBase
     {
         public string Category { get; set; }
-        public string Code { get; set; }
         public string Name { get; set; }
-        public int Sort { get; set; }
-        public bool Enabled { get; set; } = true;
     }
 
     /// <summary>
@@ -150,12 +135,7 @@ namespace Known.Entities
     [DisplayName("模块")]
     public class SysModule : EntityBase
     {
-        public string ParentId { get; set; }
         public string Code { get; set; }
-        public string Name { get; set; }
-        public string Url { get; set; }
-        public int Sort { get; set; }
-        public bool Enabled { get; set; } = true;
     }
 
     /// <summary>
@@ -195,14 +175,9 @@ namespace Known.Entities
     public class SysFile : EntityBase
     {
         public string Category1 { get; set; }
-        public string Category2 { get; set; }
         public string Name { get; set; }
         public string Path { get; set; }
         public long Size { get; set; }
-        public string SourceName { get; set; }
-        public string ExtName { get; set; }
         public string BizId { get; set; }
-        public string ThumbPath { get; set; }
-        public string Note { get; set; }
     }
 }

@@ -178,7 +178,6 @@ namespace Known.Models
         public string CompNo { get; set; }
         public string CompName { get; set; }
         public string AdminName { get; set; }
-        public string AdminPassword { get; set; }
     }
 
     /// <summary>

@@ -271,8 +271,6 @@ public partial class Database : IDisposable
                 Name = item.File.Name,
                 Path = item.FilePath,
                 Size = item.File.Size,
-                SourceName = item.File.Name,
-                ExtName = Path.GetExtension(item.File.Name),
                 BizId = bizId
             });
         }
