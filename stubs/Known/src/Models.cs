@@ -149,6 +149,15 @@ namespace Known
             }
         }
 
+        /// <summary>
+        /// 取得属性选择表达式（如 c => c.Name）所选的属性。
+        /// </summary>
+        internal static PropertyInfo GetProperty(System.Linq.Expressions.LambdaExpression selector)
+        {
+            var body = selector.Body is System.Linq.Expressions.UnaryExpression unary ? unary.Operand : selector.Body;
+            return (PropertyInfo)((System.Linq.Expressions.MemberExpression)body).Member;
+        }
+
         internal static string GetDisplayName(MemberInfo member)
         {
             var attr = member.GetCustomAttribute<DisplayNameAttribute>(true);

@@ -64,17 +64,11 @@ public static class WebApiExtension
             return Utils.ConvertType(parameter.ParameterType, value.ToString());
         if (body is not JsonElement json || json.ValueKind == JsonValueKind.Null)
             return parameter.HasDefaultValue ? parameter.DefaultValue : null;
-        if (json.ValueKind == JsonValueKind.Object && (count > 1 || IsSimple(parameter.ParameterType)))
+        if (json.ValueKind == JsonValueKind.Object && (count > 1 || Data.Database.IsSimple(parameter.ParameterType)))
         {
             var property = json.EnumerateObject().FirstOrDefault(p => p.Name.Equals(parameter.Name, StringComparison.OrdinalIgnoreCase));
             return property.Value.ValueKind == JsonValueKind.Undefined ? null : property.Value.Deserialize(parameter.ParameterType, Json.Options);
         }
         return json.Deserialize(parameter.ParameterType, Json.Options);
-    }
-
-    private static bool IsSimple(Type type)
-    {
-        var target = Nullable.GetUnderlyingType(type) ?? type;
-        return target.IsPrimitive || target.IsEnum || target == typeof(string) || target == typeof(decimal) || target == typeof(DateTime);
     }
 }

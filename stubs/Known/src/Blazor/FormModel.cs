@@ -37,8 +37,7 @@ public class FormRow<TItem>(FormModel<TItem> form) where TItem : class, new()
     /// </summary>
     public FormRow<TItem> AddColumn<TValue>(string label, Expression<Func<TItem, TValue>> selector, Action<ColumnInfo> action = null)
     {
-        var body = selector.Body is UnaryExpression unary ? unary.Operand : selector.Body;
-        var column = new ColumnInfo((PropertyInfo)((MemberExpression)body).Member);
+        var column = new ColumnInfo(Utils.GetProperty(selector));
         if (!string.IsNullOrEmpty(label))
             column.Name = label;
         action?.Invoke(column);

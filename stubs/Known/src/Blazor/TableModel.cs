@@ -119,7 +119,7 @@ public class TableModel<TItem> where TItem : class, new()
     /// </summary>
     public ColumnBuilder<TItem> Column<TValue>(Expression<Func<TItem, TValue>> selector)
     {
-        var property = GetProperty(selector);
+        var property = Utils.GetProperty(selector);
         return columns.FirstOrDefault(c => c.Column.Id == property.Name) ?? NewColumn(property);
     }
 
@@ -128,7 +128,7 @@ public class TableModel<TItem> where TItem : class, new()
     /// </summary>
     public ColumnBuilder<TItem> AddColumn<TValue>(Expression<Func<TItem, TValue>> selector, bool isQuery = false)
     {
-        var property = GetProperty(selector);
+        var property = Utils.GetProperty(selector);
         var builder = columns.FirstOrDefault(c => c.Column.Id == property.Name && !added.Contains(c)) ?? NewColumn(property);
         added.Add(builder);
         builder.Column.IsQuery = isQuery || Mode == TableColumnMode.Filter;
@@ -245,11 +245,5 @@ public class TableModel<TItem> where TItem : class, new()
         var args = method.GetParameters().Length == 0 ? null : new[] { row };
         if (method.Invoke(Page, args) is Task task)
             await task;
-    }
-
-    private static PropertyInfo GetProperty<TValue>(Expression<Func<TItem, TValue>> selector)
-    {
-        var body = selector.Body is UnaryExpression unary ? unary.Operand : selector.Body;
-        return (PropertyInfo)((MemberExpression)body).Member;
     }
 }

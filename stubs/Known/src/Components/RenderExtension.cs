@@ -20,8 +20,7 @@ namespace Known.Extensions
         /// </summary>
         public ComponentRenderer<T> Set<TValue>(Expression<Func<T, TValue>> selector, TValue value)
         {
-            var body = selector.Body is UnaryExpression unary ? unary.Operand : selector.Body;
-            parameters[((MemberExpression)body).Member.Name] = value;
+            parameters[Utils.GetProperty(selector).Name] = value;
             return this;
         }
 

@@ -409,7 +409,7 @@ public partial class Database : IDisposable
                    .ToList();
     }
 
-    private static bool IsSimple(Type type)
+    internal static bool IsSimple(Type type)
     {
         var target = Nullable.GetUnderlyingType(type) ?? type;
         return target.IsPrimitive || target.IsEnum || target == typeof(string) || target == typeof(decimal) || target == typeof(DateTime);
