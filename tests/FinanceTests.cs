@@ -13,6 +13,8 @@ public class FinanceAccountTests
 
         var accounts = await service.GetAccountsAsync();
         Assert.Equal(32, accounts.Count);
+        // The seeded accounts are top level, so the multi-column ledger offers the 11 P&L ones.
+        Assert.Equal(11, accounts.Count(a => a.Level == 1 && a.CategoryId == "5"));
 
         var cash = accounts.Single(a => a.Code == "1001");
         var result = await service.SaveAccountAsync(new FinAccount { Code = "100101", Name = "人民币现金", ParentId = cash.Id, CategoryId = "1" });

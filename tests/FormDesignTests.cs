@@ -117,6 +117,7 @@ public class FormDesignTests
         var cut = ctx.Host<FormDesigner>(nameof(FormDesigner.FormDefId), def.Id);
         async Task Add(string id, string label, bool required = false)
         {
+            cut.WaitForAssertion(() => Assert.Empty(cut.FindAll(".ant-modal input.ant-input")));
             await cut.Press(".kui-toolbar button", "添加字段");
             cut.WaitForAssertion(() => Assert.NotEmpty(cut.FindAll(".ant-modal input.ant-input")));
             await cut.Type(0, id);

@@ -44,7 +44,7 @@ namespace Finance.Entities
         /// 科目级次，1为一级科目。
         /// </summary>
         [DisplayName("级次"), Column(Width = 60)]
-        public int Level { get; set; }
+        public int Level { get; set; } = 1;
 
         /// <summary>
         /// 是否末级科目。

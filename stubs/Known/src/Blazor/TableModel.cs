@@ -71,7 +71,7 @@ public enum TableColumnMode { Normal, Filter }
 public class TableModel<TItem> where TItem : class, new()
 {
     private readonly List<ColumnBuilder<TItem>> columns = [];
-    private readonly HashSet<ColumnBuilder<TItem>> added = [];
+    private readonly List<ColumnBuilder<TItem>> autoColumns = [];
     internal Components.KTable<TItem> View { get; set; }
 
     public TableModel(BaseComponent page, TableColumnMode mode = TableColumnMode.Normal)
@@ -80,7 +80,7 @@ public class TableModel<TItem> where TItem : class, new()
         Mode = mode;
         Name = Utils.GetDisplayName(typeof(TItem));
         foreach (var property in typeof(TItem).GetProperties().Where(p => p.GetCustomAttribute<ColumnAttribute>() != null))
-            NewColumn(property);
+            autoColumns.Add(NewColumn(property, false));
         var methods = page.GetType().GetMethods(BindingFlags.Public | BindingFlags.Instance)
                           .Where(m => m.GetCustomAttribute<ActionAttribute>() != null).ToList();
         foreach (var method in methods.Where(m => m.GetParameters().Length == 0))
@@ -109,28 +109,35 @@ public class TableModel<TItem> where TItem : class, new()
     public PagingCriteria Criteria { get; } = new() { PageSize = 20 };
 
     /// <summary>
-    /// 实体 [Column] 特性生成的栏位按属性顺序在前，页面添加的其他栏位按调用顺序在后。
+    /// 页面配置或添加的栏位按调用顺序在前，实体 [Column] 特性生成而页面未提及的栏位在后。
     /// </summary>
-    internal IEnumerable<ColumnBuilder<TItem>> Columns => columns;
+    internal IEnumerable<ColumnBuilder<TItem>> Columns => columns.Concat(autoColumns);
     internal Dictionary<string, string> QueryValues { get; } = [];
 
     /// <summary>
-    /// 取得栏位以便配置，没有时添加。
+    /// 取得栏位以便配置：已配置的、实体 [Column] 特性生成的，或新添加一个。
     /// </summary>
     public ColumnBuilder<TItem> Column<TValue>(Expression<Func<TItem, TValue>> selector)
     {
         var property = Utils.GetProperty(selector);
-        return columns.FirstOrDefault(c => c.Column.Id == property.Name) ?? NewColumn(property);
+        var builder = columns.FirstOrDefault(c => c.Column.Id == property.Name);
+        if (builder != null)
+            return builder;
+        builder = autoColumns.FirstOrDefault(c => c.Column.Id == property.Name);
+        if (builder == null)
+            return NewColumn(property, true);
+        autoColumns.Remove(builder);
+        columns.Add(builder);
+        return builder;
     }
 
     /// <summary>
-    /// 添加栏位，isQuery 指定是否加入查询条件；特性生成的栏位就地配置，页面再次添加同一属性时另起一个栏位。
+    /// 添加栏位，isQuery 指定是否加入查询条件；页面再次添加同一属性时另起一个栏位。
     /// </summary>
     public ColumnBuilder<TItem> AddColumn<TValue>(Expression<Func<TItem, TValue>> selector, bool isQuery = false)
     {
         var property = Utils.GetProperty(selector);
-        var builder = columns.FirstOrDefault(c => c.Column.Id == property.Name && !added.Contains(c)) ?? NewColumn(property);
-        added.Add(builder);
+        var builder = columns.Any(c => c.Column.Id == property.Name) ? NewColumn(property, true) : Column(selector);
         builder.Column.IsQuery = isQuery || Mode == TableColumnMode.Filter;
         QueryColumns.RemoveAll(c => c.Id == property.Name);
         if (builder.Column.IsQuery)
@@ -138,10 +145,11 @@ public class TableModel<TItem> where TItem : class, new()
         return builder;
     }
 
-    private ColumnBuilder<TItem> NewColumn(PropertyInfo property)
+    private ColumnBuilder<TItem> NewColumn(PropertyInfo property, bool isPage)
     {
         var builder = new ColumnBuilder<TItem>(new ColumnInfo(property));
-        columns.Add(builder);
+        if (isPage)
+            columns.Add(builder);
         if (builder.Column.IsQuery && QueryColumns.All(c => c.Id != property.Name))
             QueryColumns.Add(builder.Column);
         return builder;
