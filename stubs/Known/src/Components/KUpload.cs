@@ -17,6 +17,8 @@ public class KUpload : ComponentBase
     [Parameter] public bool IsButton { get; set; }
     [Parameter] public bool IsImage { get; set; }
     [Parameter] public int MaxCount { get; set; }
+
+    private int Max => MaxCount > 0 ? MaxCount : 1;
     [Parameter] public int? MaxSize { get; set; }
     [Parameter] public string Accept { get; set; }
     [Parameter] public string HintText { get; set; }
@@ -25,7 +27,7 @@ public class KUpload : ComponentBase
     private async Task OnChangeAsync(InputFileChangeEventArgs e)
     {
         error = null;
-        var max = MaxCount > 0 ? MaxCount : 1;
+        var max = Max;
         var maxBytes = (MaxSize ?? 50) * 1024L * 1024L;
         if (max == 1)
             files.Clear();
@@ -58,7 +60,7 @@ public class KUpload : ComponentBase
             builder.AddContent(4, IsButton ? "选择文件" : "上传");
             builder.OpenComponent<InputFile>(5);
             builder.AddAttribute(6, "style", "display:none");
-            builder.AddAttribute(7, "multiple", max() > 1);
+            builder.AddAttribute(7, "multiple", Max > 1);
             if (!string.IsNullOrEmpty(Accept) || IsImage)
                 builder.AddAttribute(8, "accept", Accept ?? "image/*");
             builder.AddAttribute(9, "OnChange", EventCallback.Factory.Create<InputFileChangeEventArgs>(this, OnChangeAsync));
@@ -86,7 +88,5 @@ public class KUpload : ComponentBase
             builder.CloseElement();
         }
         builder.CloseElement();
-
-        int max() => MaxCount > 0 ? MaxCount : 1;
     }
 }
