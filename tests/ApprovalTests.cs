@@ -1,7 +1,9 @@
 using Known.Entities;
+using Bunit;
 using RenvaNo.Entities;
 using RenvaNo.Entities.OA;
 using RenvaNo.Services;
+using RenvaNo.Pages;
 using RenvaNo.Services.OA;
 
 namespace Tests;
@@ -64,6 +66,10 @@ public class ApprovalTests
         Assert.Equal(("Pass", "admin", "准予报销"), (passed.BizStatus, passed.VerifyBy, passed.VerifyNote));
         Assert.Equal("Pass", Assert.Single((await svc.GetMyDoneTasksAsync(new PagingCriteria())).PageData).Result);
         Assert.Equal("任务已处理", (await svc.ApprovePassAsync(second)).Message);
+        using var ctx = app.CreateBunit();
+        var page = ctx.Render<dalvivikApprovalTaskCenter>();
+        page.Find("[id$='-tab-已审批']").Click();
+        page.WaitForAssertion(() => Assert.Equal("已通过", page.Find(".ant-tabs-tabpane-active td .ant-tag").TextContent.Trim()));
     }
 
     [Fact]

@@ -8,11 +8,11 @@ namespace Tests;
 /// </summary>
 public class FinancePeriodTests
 {
-    private static async Task<(IFinanceService S, FinPeriod P, Dictionary<string, string> Ids)> SeedAsync(TestApp app)
+    private static async Task<(IFinanceService S, FinPeriod P, Dictionary<string, string> Ids)> SeedAsync(TestApp app, int month = 1)
     {
         var s = app.Get<IFinanceService>();
         var ids = await s.IdsAsync();
-        var p = (await s.QueryPeriodsAsync(Fin.Criteria(("Month", 1)))).PageData.Single();
+        var p = (await s.QueryPeriodsAsync(Fin.Criteria(("Month", month)))).PageData.Single();
         await s.OpenPeriodAsync(p);
         await s.PostAsync(Fin.Voucher(ids, p.StartDate.Value, ("1001", 1000, 0), ("6001", 0, 1000)));
         await s.PostAsync(Fin.Voucher(ids, p.StartDate.Value, ("6602", 300, 0), ("1002", 0, 300)));
@@ -79,6 +79,18 @@ public class FinancePeriodTests
         Assert.Equal(700m, (await s.BalanceAsync(ids["4103"], p.Year, 2)).OpeningCredit);
         var cashFlow = (await s.GetCashFlowAsync(p.Year, 1)).ToDictionary(r => r.ItemName, r => r.CurrentAmount);
         Assert.Equal((0m, 700m), (cashFlow["加：期初现金及现金等价物余额"], cashFlow["六、期末现金及现金等价物余额"]));
+    }
+
+    [Fact]
+    public async Task PeriodClosing_OfDecember_CarriesBalancesIntoNewYearWithYearTotalsAtZero()
+    {
+        using var app = await TestApp.CreateAsync();
+        var (s, p, ids) = await SeedAsync(app, 12);
+
+        Assert.True((await s.PeriodClosingAsync(p)).IsValid);
+
+        var jan = await s.BalanceAsync(ids["1001"], p.Year + 1, 1);
+        Assert.Equal((1000m, 1000m, 0m, 0m), (jan.OpeningDebit, jan.ClosingDebit, jan.YearDebit, jan.YearCredit));
     }
 
     [Fact]

@@ -64,6 +64,7 @@ public class FinanceReportTests
         Assert.Equal([1, 1, 2, 2, 2, 3, 3, 4, 4], rows.Select(r => r.VoucherDate.Value.Day));
         Assert.Equal(["库存现金", "主营业务收入", "办公费"], rows.Take(3).Select(r => r.AccountName));
         Assert.Equal((8300m, 8300m), (rows.Sum(r => r.DebitAmount), rows.Sum(r => r.CreditAmount)));
+        Assert.Empty((await s.QueryChronologicalLedgerAsync(Fin.Criteria(("Year", p.Year), ("Month", p.Month % 12 + 1)))).PageData);
     }
 
     [Fact]
@@ -128,7 +129,7 @@ public class FinanceReportTests
         var rows = (await s.GetIncomeSheetAsync(p.Year, p.Month)).ToDictionary(r => r.ItemName);
 
         Assert.Equal((1000m, 1000m), (rows["主营业务收入"].CurrentAmount, rows["主营业务收入"].YearAmount));
-        Assert.Equal((-200m, -100m, 700m), (rows["办公费"].CurrentAmount, rows["差旅费"].CurrentAmount, rows["净利润"].CurrentAmount));
+        Assert.Equal((-200m, -100m, 700m, 700m), (rows["办公费"].CurrentAmount, rows["差旅费"].CurrentAmount, rows["净利润"].CurrentAmount, rows["净利润"].YearAmount));
     }
 
     [Fact]

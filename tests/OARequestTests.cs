@@ -73,8 +73,9 @@ public class OARequestTests
         await oa.SaveSealAsync(seal);
         Assert.Equal("流程未配置审批节点", (await oa.SubmitSealAsync(seal)).Message);
 
-        Assert.True((await oa.DeleteTripsAsync([trip])).IsValid);
-        Assert.Null(await db.QueryByIdAsync<BusinessTripRequest>(trip.Id));
+        Assert.True((await oa.DeleteSealsAsync([seal])).IsValid);
+        Assert.Null(await db.QueryByIdAsync<SealUsageRequest>(seal.Id));
+        Assert.Null(await db.QueryAsync<SysFlow>(f => f.BizId == seal.Id)); // the draft flow goes with its request
     }
 
     [Fact]

@@ -75,6 +75,7 @@ public class RenvaNoServiceTests
         Assert.Equal("12A", Assert.Single((await new Database().QueryListAsync<RnMonthRow>())).Title);
         Assert.Equal("月份无效", (await s.DeleteMonthAsync(nameof(RnMonthRow), 13)).Message);
         Assert.Equal("表名无效", (await s.DeleteMonthAsync("RnMonthRow;--", 1)).Message);
+        Assert.False((await s.DeleteMonthAsync("NoSuchTable", 1)).IsValid);
     }
 
     [Fact]

@@ -48,7 +48,7 @@ public class RenvaNoInstallTests
 public class UsageTests
 {
     [Fact]
-    public async Task Usage_ShowsChapter_AndEditSavesTitle()
+    public async Task Usage_ShowsChapter_AndEditSavesTitleAndMultiLineContent()
     {
         using var app = await TestApp.CreateAsync();
         using var ctx = app.CreateBunit();
@@ -61,13 +61,18 @@ public class UsageTests
         page.FindAll(".kui-icon-link").First(e => e.TextContent.Contains("修改")).Click();
         page.WaitForAssertion(() => Assert.NotEmpty(page.FindAll(".right .kui-form-row input")));
         var title = page.Find(".right .kui-form-row input");
+        var content = page.Find(".right .kui-form-row textarea");
+        var contentBox = page.FindComponent<AntDesign.TextArea>().Instance;
         title.Input("关于本系统");
         title.Change("关于本系统");
         title.Blur();
+        Assert.Same(contentBox, page.FindComponent<AntDesign.TextArea>().Instance); // the box being typed into stays
+        content.Input("第一行\n第二行");
+        content.Change("第一行\n第二行");
         page.FindAll(".kui-icon-link").First(e => e.TextContent.Contains("保存")).Click();
 
         page.WaitForAssertion(() => Assert.Empty(page.FindAll(".right .kui-form-row")));
         var saved = await new Database().QueryByIdAsync<SysUsage>("Usage_About");
-        Assert.Equal("关于本系统", saved?.Title);
+        Assert.Equal(("关于本系统", "第一行\n第二行"), (saved?.Title, saved?.Content));
     }
 }

@@ -1,3 +1,4 @@
+using Bunit;
 using Microsoft.Extensions.Configuration;
 using Web;
 
@@ -31,12 +32,13 @@ public sealed class TestApp : IDisposable
 
     /// <summary>
     /// A bUnit context whose services are the program's own, with AntDesign's script calls answered
-    /// loosely.
+    /// loosely; a text area's size calls get an empty answer.
     /// </summary>
     public Bunit.BunitContext CreateBunit()
     {
         var ctx = new Bunit.BunitContext();
         ctx.JSInterop.Mode = Bunit.JSRuntimeMode.Loose;
+        ctx.JSInterop.Setup<AntDesign.Internal.TextAreaInfo>(_ => true).SetResult(new());
         AppStart.AddApp(ctx.Services, Configuration, root);
         return ctx;
     }

@@ -323,9 +323,17 @@ class FinanceService(Context context) : ServiceBase(context), IFinanceService
     /// <returns>分页凭证分录列表。</returns>
     public async Task<PagingResult<FinVoucherEntry>> QueryChronologicalLedgerAsync(PagingCriteria criteria)
     {
-        // Pre-filter: approved/posted vouchers only
+        // Read Year and Month from Query; both empty fall back to the current month.
+        var year = criteria.Query?.FirstOrDefault(q => q.Id == "Year")?.Value;
+        var month = criteria.Query?.FirstOrDefault(q => q.Id == "Month")?.Value;
+        if (string.IsNullOrEmpty(year) && string.IsNullOrEmpty(month)) { year = $"{DateTime.Now.Year}"; month = $"{DateTime.Now.Month}"; }
+        int? y = string.IsNullOrEmpty(year) ? null : int.TryParse(year, out var yr) ? yr : DateTime.Now.Year;
+        int? m = string.IsNullOrEmpty(month) ? null : int.TryParse(month, out var mo) ? mo : DateTime.Now.Month;
+
+        // Pre-filter: approved/posted vouchers dated in the chosen year and month
         var approvedVouchers = (await Database.QueryListAsync<FinVoucher>())
-            .Where(v => v.Status == VoucherStatus.Approved || v.Status == VoucherStatus.Posted).ToList();
+            .Where(v => v.Status == VoucherStatus.Approved || v.Status == VoucherStatus.Posted)
+            .Where(v => (y == null || v.VoucherDate.Year == y) && (m == null || v.VoucherDate.Month == m)).ToList();
         var voucherDict = approvedVouchers.ToDictionary(v => v.Id);
 
         // Query all entries, then filter by approved voucher IDs
@@ -809,13 +817,15 @@ class FinanceService(Context context) : ServiceBase(context), IFinanceService
         // Net profit
         var totalRevenue = items.Where(i => i.CurrentAmount > 0).Sum(i => i.CurrentAmount);
         var totalExpense = items.Where(i => i.CurrentAmount < 0).Sum(i => Math.Abs(i.CurrentAmount));
+        var yearRevenue = items.Where(i => i.YearAmount > 0).Sum(i => i.YearAmount);
+        var yearExpense = items.Where(i => i.YearAmount < 0).Sum(i => Math.Abs(i.YearAmount));
         lineNo++;
         items.Add(new IncomeSheetItem
         {
             ItemName = "净利润",
             LineNo = lineNo,
             CurrentAmount = totalRevenue - totalExpense,
-            YearAmount = 0
+            YearAmount = yearRevenue - yearExpense
         });
 
         return items;
@@ -1236,9 +1246,9 @@ class FinanceService(Context context) : ServiceBase(context), IFinanceService
                 nextBal.CurrentDebit = 0;
                 nextBal.CurrentCredit = 0;
                 // Year totals already include the closed month's activity, so they carry forward
-                // unchanged.
-                nextBal.YearDebit = bal.YearDebit;
-                nextBal.YearCredit = bal.YearCredit;
+                // unchanged within the year; a new year starts them at zero.
+                nextBal.YearDebit = nextYear == period.Year ? bal.YearDebit : 0;
+                nextBal.YearCredit = nextYear == period.Year ? bal.YearCredit : 0;
                 nextBal.ClosingDebit = nextBal.OpeningDebit;
                 nextBal.ClosingCredit = nextBal.OpeningCredit;
                 await d.SaveAsync(nextBal);

@@ -43,7 +43,7 @@ public partial class dalvivikApprovalTaskCenter
             doneTable.AddColumn(c => c.FlowName).Name("流程名称").Width(150);
             doneTable.AddColumn(c => c.BizName).Name("业务名称").Width(200);
             doneTable.AddColumn(c => c.NodeName).Width(120);
-            doneTable.AddColumn(c => c.Result).Name("审批结果").Width(100);
+            doneTable.AddColumn(c => c.Result).Name("审批结果").Width(100).Template((b, r) => b.Tag(LeaveStatus.GetName(r.Result), LeaveStatus.GetColor(r.Result)));
             doneTable.AddColumn(c => c.Comment).Name("审批意见").Width(200);
             doneTable.AddColumn(c => c.FinishTime).Name("处理时间").Width(140);
             doneTable.AddAction(nameof(ViewForm), "查看");

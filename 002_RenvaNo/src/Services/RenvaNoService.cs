@@ -147,11 +147,13 @@ public class RenvaNoService(Context context) : ServiceBase(context), IRenvaNoSer
         try
         {
             var affected = 0;
-            await Database.TransactionAsync($"删除 {year} 年 {month} 月 {tableName} 数据", async trx =>
+            var result = await Database.TransactionAsync($"删除 {year} 年 {month} 月 {tableName} 数据", async trx =>
             {
                 var sql = $"DELETE FROM {tableName} WHERE  YearMouth like '{monthKey}%'";
                 affected = await trx.ExecuteAsync(sql);
             });
+            if (!result.IsValid)
+                return result;
             return Result.Success($"已删除 {affected} 条记录。");
         }
         catch (Exception ex)

@@ -78,7 +78,7 @@ namespace Known.Components
         {
             builder.OpenComponent<Microsoft.AspNetCore.Components.Routing.Router>(0);
             builder.AddAttribute(1, "AppAssembly", Config.Assemblies[0]);
-            builder.AddAttribute(2, "AdditionalAssemblies", Config.Assemblies.Skip(1).ToList());
+            builder.AddAttribute(2, "AdditionalAssemblies", Config.Assemblies.Skip(1).Append(typeof(KRoutes).Assembly).Distinct().ToList());
             builder.AddAttribute(3, "Found", (RenderFragment<RouteData>)(route => b =>
             {
                 b.OpenComponent<RouteView>(0);
@@ -96,6 +96,12 @@ namespace Known.Components
             builder.CloseComponent();
         }
     }
+
+    /// <summary>
+    /// 首页：只显示布局和菜单，内容区为空。
+    /// </summary>
+    [Route("/")]
+    public class KHome : ComponentBase { }
 
     /// <summary>
     /// 根组件：页面框架、样式表和脚本，路由以交互式服务端模式渲染。

@@ -166,6 +166,8 @@ public class ColumnInfo
         }
         Required = property.GetCustomAttributes(typeof(System.ComponentModel.DataAnnotations.RequiredAttribute), true).Length > 0;
         Type = Utils.GetFieldType(property.PropertyType);
+        if (property.GetCustomAttributes(typeof(FormAttribute), true).FirstOrDefault() is FormAttribute form && Enum.TryParse<FieldType>(form.Type, out var type))
+            Type = type;
     }
 
     internal System.Reflection.PropertyInfo Property { get; set; }

@@ -625,6 +625,7 @@ internal class OAService : ServiceBase, IOAService
             foreach (var info in infos)
             {
                 await d.DeleteAsync<T>(info.Id);
+                await d.DeleteAsync<SysFlow>(f => f.BizId == info.Id && f.BizStatus == "Draft");
             }
         });
     }

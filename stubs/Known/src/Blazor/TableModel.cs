@@ -38,7 +38,11 @@ public class ToolbarModel
     /// <summary>
     /// 添加工具条按钮，点击时调用页面同名方法。
     /// </summary>
-    public void AddAction(string id, string name, string icon = null) => Items.Add(new ActionInfo { Id = id, Name = name, Icon = icon });
+    public void AddAction(string id, string name, string icon = null)
+    {
+        if (!Items.Exists(a => a.Id == id))
+            Items.Add(new ActionInfo { Id = id, Name = name, Icon = icon });
+    }
 }
 
 /// <summary>
@@ -167,7 +171,11 @@ public class TableModel<TItem> where TItem : class, new()
     /// <summary>
     /// 添加行操作按钮，点击时调用页面同名方法并传入行数据。
     /// </summary>
-    public void AddAction(string id, string name, string icon = null) => Actions.Add(new ActionInfo { Id = id, Name = name, Icon = icon });
+    public void AddAction(string id, string name, string icon = null)
+    {
+        if (!Actions.Exists(a => a.Id == id))
+            Actions.Add(new ActionInfo { Id = id, Name = name, Icon = icon });
+    }
 
     /// <summary>
     /// 重新查询表格数据。

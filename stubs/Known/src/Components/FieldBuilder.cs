@@ -25,13 +25,13 @@ static class FieldBuilder
             {
                 var fields = row.Fields.Where(f => f.Column.Type != FieldType.Hidden).ToList();
                 b.OpenElement(0, "div");
-                b.SetKey(row);
+                b.SetKey(string.Join(",", row.Fields.Select(f => f.Column.Id)));
                 b.AddAttribute(1, "class", "ant-row kui-form-row");
                 foreach (var field in fields)
                 {
                     var column = field.Column;
                     b.OpenComponent<DataItem>(2);
-                    b.SetKey(column);
+                    b.SetKey(column.Id);
                     b.AddAttribute(3, nameof(DataItem.Span), column.Span ?? 24 / Math.Max(1, fields.Count));
                     b.AddAttribute(4, nameof(DataItem.Label), column.Name);
                     b.AddAttribute(5, nameof(DataItem.Required), column.Required && !model.IsView);
