@@ -39,11 +39,10 @@ public static class WebApiExtension
     {
         var service = context.RequestServices.GetRequiredService(type);
         JsonElement? body = null;
-        if (HttpMethods.IsPost(context.Request.Method) && context.Request.ContentLength != 0)
-        {
-            using var doc = await JsonDocument.ParseAsync(context.Request.Body);
-            body = doc.RootElement.Clone();
-        }
+        // A POST may come without a body (values in the query string), with or without a length.
+        var text = HttpMethods.IsPost(context.Request.Method) ? await new StreamReader(context.Request.Body).ReadToEndAsync() : "";
+        if (!string.IsNullOrWhiteSpace(text))
+            body = JsonDocument.Parse(text).RootElement.Clone();
 
         var parameters = method.GetParameters();
         var args = parameters.Select(p => GetArgument(context, p, body, parameters.Count(q => !context.Request.Query.ContainsKey(q.Name)))).ToArray();
