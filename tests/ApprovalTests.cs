@@ -36,12 +36,13 @@ public class ApprovalTests
         using var app = await TestApp.CreateAsync();
         var node = await Db.QueryByIdAsync<SysFlowNode>("FlowDef_Expense_Approval1");
         node.OrderNo = 3;
-        node.ApproverType = "Role";
-        node.ApproverIds = "经理";
-        await Db.SaveAsync(node);
-        await Db.SaveAsync(new SysFlowNode { FlowDefId = "FlowDef_Expense", NodeCode = "A0", NodeName = "经理审批", NodeType = "Approval", ApproverType = "User", ApproverIds = "admin", OrderNo = 2 });
         var role = new SysRole { Name = "经理" };
         await Db.SaveAsync(role);
+        node.ApproverType = "Role";
+        node.ApproverIds = role.Id;
+        await Db.SaveAsync(node);
+        await AddUserAsync("zhang", "张三");
+        await Db.SaveAsync(new SysFlowNode { FlowDefId = "FlowDef_Expense", NodeCode = "A0", NodeName = "经理审批", NodeType = "Approval", ApproverType = "User", ApproverIds = "zhang,admin", OrderNo = 2 });
         var admin = await Db.QueryAsync<SysUser>(u => u.UserName == "admin");
         await Db.SaveAsync(new SysUserRole { UserId = admin.Id, RoleId = role.Id });
         var svc = app.Get<IApprovalService>();
@@ -53,6 +54,7 @@ public class ApprovalTests
         Assert.True((await svc.ApprovePassAsync(first)).IsValid);
         var second = Assert.Single(await PendingAsync(app));
         Assert.Equal(("部门审批", "admin", "管理员"), (second.NodeName, second.AssigneeId, second.AssigneeName));
+        Assert.Equal("Cancelled", (await Db.QueryAsync<SysFlowTask>(t => t.AssigneeId == "zhang")).Status);
         var flow = await svc.GetFlowByBizIdAsync(info.Id);
         Assert.Equal(("Open", "部门审批", "经理审批"), (flow.FlowStatus, flow.CurrStep, flow.PrevStep));
         Assert.Equal("Verifing", (await Db.QueryByIdAsync<ExpenseReimbursement>(info.Id)).BizStatus);

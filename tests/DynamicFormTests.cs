@@ -44,6 +44,38 @@ public class DynamicFormTests
     }
 
     [Fact]
+    public async Task RequiredCheckList_EmptySelectionIsRefused_EntryPageReturnsToItsDecodedAddress()
+    {
+        using var app = await TestApp.CreateAsync();
+        var s = app.Get<IApprovalService>();
+        var def = new SysFormDef { Code = "Gift", Name = "礼品申领", Schema = FormFieldSchemaHelper.Serialize([new FormFieldSchema { Id = "color", Label = "颜色", Type = "CheckList", Required = true, Options = "红\n蓝" }]) };
+        await s.SaveFormDefAsync(def);
+        await s.FlowAsync(def, true, Forms.Node("部门审批", 1));
+        using var ctx = app.Bunit();
+        var cut = ctx.Render(b =>
+        {
+            b.OpenComponent<AntDesign.AntContainer>(0); b.CloseComponent();
+            b.OpenComponent<KDialogHost>(1); b.CloseComponent();
+            b.OpenComponent<DynamicFormList>(2); b.AddAttribute(3, nameof(DynamicFormList.FormDefId), def.Id); b.CloseComponent();
+        });
+        await cut.Press(".kui-toolbar button", "新增");
+        var group = cut.WaitForComponent<AntCheckboxGroup>();
+        await cut.InvokeAsync(() => group.Instance.SetField("color", Array.Empty<string>())); // ticked, then unticked
+        await cut.Press(".ant-modal button", "提交审批");
+        cut.WaitForAssertion(() => Assert.Contains("请填写字段：颜色", cut.Markup));
+        Assert.Null(await PendingAsync(s));
+
+        var nav = ctx.Services.GetRequiredService<Microsoft.AspNetCore.Components.NavigationManager>();
+        nav.NavigateTo($"/approval/formentry/{def.Id}?returnUrl=%2Foa%2Fformdata");
+        var entry = ctx.Render<RenvaNo.Pages.DynamicFormView>(p => p.Add(v => v.FormDefId, def.Id));
+        group = entry.WaitForComponent<AntCheckboxGroup>();
+        await entry.InvokeAsync(() => group.Instance.SetField("color", new[] { "红" }));
+        await entry.InvokeAsync(() => entry.FindAll("button").First(b => b.TextContent.Trim() == "提交审批").Click());
+        entry.WaitForAssertion(() => Assert.Equal("http://localhost/oa/formdata", nav.Uri));
+        Assert.Equal("部门审批", (await PendingAsync(s)).NodeName);
+    }
+
+    [Fact]
     public async Task Submit_NeedsPublishedFlowWithApprovalNode_StartsAtLowestOrder_RejectAndResubmit()
     {
         using var app = await TestApp.CreateAsync();
@@ -79,7 +111,7 @@ public class DynamicFormTests
     }
 
     [Fact]
-    public async Task Assignees_RoleNodeReachesItsMembers_UserNodeTakesIdOrLoginName()
+    public async Task Assignees_RoleNodeReachesItsMembers_UserNodeTakesIdOrLoginName_DeptNodeItsStaff()
     {
         using var app = await TestApp.CreateAsync();
         var s = app.Get<IApprovalService>();
@@ -88,11 +120,15 @@ public class DynamicFormTests
         var role = new SysRole { Name = "经理" };
         await db.SaveAsync(role);
         await db.SaveAsync(new SysUserRole { UserId = admin.Id, RoleId = role.Id });
+        var dept = new SysOrganization { Code = "D1", Name = "研发部" };
+        await db.SaveAsync(dept);
+        admin.OrgNo = dept.Id;
+        await db.SaveAsync(admin);
         var def = await s.DefAsync("item");
-        await s.FlowAsync(def, true, Forms.Node("角色", 1, approverType: "Role", ids: "经理"), Forms.Node("用户", 2, ids: admin.Id));
+        await s.FlowAsync(def, true, Forms.Node("角色", 1, approverType: "Role", ids: "经理"), Forms.Node("用户", 2, ids: admin.Id), Forms.Node("部门", 3, approverType: "Dept", ids: "D1"));
         Assert.True((await s.SubmitFormDataAsync(new SysFormData { FormDefId = def.Id })).IsValid);
 
-        foreach (var step in new[] { "角色", "用户" })
+        foreach (var step in new[] { "角色", "用户", "部门" })
         {
             var task = await PendingAsync(s);
             Assert.Equal((step, "admin", "管理员"), (task.NodeName, task.AssigneeId, task.AssigneeName));

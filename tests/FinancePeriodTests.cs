@@ -77,6 +77,8 @@ public class FinancePeriodTests
         Assert.Equal((1000m, 0m, 1000m), (feb.OpeningDebit, feb.CurrentDebit, feb.ClosingDebit));
         Assert.Equal((jan.YearDebit, jan.YearCredit), (feb.YearDebit, feb.YearCredit)); // no February activity yet
         Assert.Equal(700m, (await s.BalanceAsync(ids["4103"], p.Year, 2)).OpeningCredit);
+        var byYear = (await s.QueryTrialBalanceAsync(Fin.Criteria(("Year", p.Year)))).PageData.Single(r => r.Code == "1001");
+        Assert.Equal((1000m, 0m), (byYear.OpeningDebit, byYear.CurrentDebit)); // February's row, the latest
         var cashFlow = (await s.GetCashFlowAsync(p.Year, 1)).ToDictionary(r => r.ItemName, r => r.CurrentAmount);
         Assert.Equal((0m, 700m), (cashFlow["加：期初现金及现金等价物余额"], cashFlow["六、期末现金及现金等价物余额"]));
     }
@@ -102,13 +104,14 @@ public class FinancePeriodTests
         var feb = (await s.QueryPeriodsAsync(Fin.Criteria(("Month", 2)))).PageData.Single();
         Assert.True((await s.OpenPeriodAsync(feb)).IsValid);
 
-        var voucher = await s.PostAsync(Fin.Voucher(ids, feb.StartDate.Value, ("1001", 200, 0), ("6001", 0, 200)));
+        var voucher = await s.PostAsync(Fin.Voucher(ids, feb.StartDate.Value, ("1001", 200, 0), ("1002", 100, 0), ("6001", 0, 300)));
 
         Assert.Equal(feb.Id, voucher.PeriodId);
-        Assert.Equal([900m], (await s.GetCashJournalAsync(p.Year, 2)).Select(r => r.Balance)); // 1000 - 300 + 200
+        Assert.Equal([900m, 1000m], (await s.GetCashJournalAsync(p.Year, 2)).Select(r => r.Balance)); // 1000 - 300 + 200 + 100
         var (cash, bank) = (await s.BalanceAsync(ids["1001"], p.Year, 2), await s.BalanceAsync(ids["1002"], p.Year, 2));
         Assert.Equal((1000m, 200m, 1200m, 1200m), (cash.OpeningDebit, cash.CurrentDebit, cash.ClosingDebit, cash.YearDebit));
-        Assert.Equal((300m, 300m), (bank.OpeningCredit, bank.ClosingCredit)); // overdrawn debit account shown on the credit side
+        // the overdrawn debit account opens on the credit side, and its debit is set against that
+        Assert.Equal((300m, 100m, 0m, 200m), (bank.OpeningCredit, bank.CurrentDebit, bank.ClosingDebit, bank.ClosingCredit));
     }
 
     [Fact]

@@ -32,7 +32,7 @@ public class FinanceAccountTests
     }
 
     [Fact]
-    public async Task EditAccount_InPlace_DeleteRefusesParentAndUsedAccount_DeletesFreeAccount()
+    public async Task EditAccount_InPlace_RefusesUsedCode_DeleteRefusesParentAndUsedAccount_DeletesFreeAccount()
     {
         using var app = await TestApp.CreateAsync();
         var s = app.Get<IFinanceService>();
@@ -42,6 +42,9 @@ public class FinanceAccountTests
         var accounts = (await s.GetAccountsAsync()).ToDictionary(a => a.Code);
         accounts["1002"].Name = "工行存款";
         Assert.True((await s.SaveAccountAsync(accounts["1002"])).IsValid);
+        accounts["100101"].Code = "1002";
+        Assert.Contains("已存在", (await s.SaveAccountAsync(accounts["100101"])).Message);
+        accounts["100101"].Code = "100101";
 
         Assert.Contains("存在下级科目", (await s.DeleteAccountsAsync([accounts["1001"]])).Message);
         Assert.Contains("已被凭证使用", (await s.DeleteAccountsAsync([accounts["1002"]])).Message);
@@ -56,7 +59,7 @@ public class FinanceAccountTests
 public class FinancePeriodSetupTests
 {
     [Fact]
-    public async Task Install_OpensCurrentMonth_SavePeriodAddsAndEdits_OpenPeriodLeavesOnlyItOpenInItsYear()
+    public async Task Install_OpensCurrentMonth_SavePeriodAddsAndEdits_OpenPeriodLeavesOnlyItOpen()
     {
         using var app = await TestApp.CreateAsync();
         var s = app.Get<IFinanceService>();
@@ -68,6 +71,8 @@ public class FinancePeriodSetupTests
         added.IsAdjust = true;
         Assert.True((await s.SavePeriodAsync(added)).IsValid);
         var other = (await s.QueryPeriodsAsync(Fin.Criteria())).PageData.First(p => p.Year == open.Year && !p.IsOpen);
+        Assert.True((await s.OpenPeriodAsync(added)).IsValid); // a period of another year closes this year's open one
+        Assert.Equal(added.Id, (await s.GetOpenPeriodAsync()).Id);
         Assert.True((await s.OpenPeriodAsync(other)).IsValid);
 
         var periods = (await s.QueryPeriodsAsync(Fin.Criteria())).PageData;

@@ -1,5 +1,9 @@
+using Bunit;
 using Finance.Entities;
+using Finance.Pages;
 using Finance.Services;
+using Known.Cells;
+using Known.Components;
 using Known.Entities;
 
 namespace Tests;
@@ -25,6 +29,35 @@ public class FinanceVoucherTests
         Assert.Equal([(1, 100m, 0m), (2, 0m, 100m)], saved.Entries.OrderBy(e => e.SortOrder).Select(e => (e.SortOrder, e.DebitAmount, e.CreditAmount)));
         Assert.Equal([1, 2, 3], await File.ReadAllBytesAsync(Assert.Single(Directory.GetFiles(Config.GetUploadPath("VoucherFiles")))));
         Assert.Equal("发票.pdf", Assert.Single(await new Database().QueryListAsync<SysFile>(f => f.BizId == saved.Id)).Name);
+    }
+
+    [Fact]
+    public async Task Pages_NewVoucherFormTotalsAreReadOnly_ImportCountsInvalidRowsAsErrors()
+    {
+        using var app = await TestApp.CreateAsync();
+        using var ctx = OARequestTests.Ui(app);
+        ctx.JSInterop.Setup<AntDesign.JsInterop.Window>(_ => true).SetResult(new()); // the grid row measures the window
+        var cut = ctx.Render(b =>
+        {
+            b.OpenComponent<KDialogHost>(0); b.CloseComponent();
+            b.OpenComponent<VoucherEntryPage>(1); b.CloseComponent();
+        });
+        await cut.InvokeAsync(cut.FindComponent<VoucherEntryPage>().Instance.New);
+        cut.WaitForAssertion(() => Assert.Contains("借方合计", cut.Markup));
+        Assert.Equal([true, true], cut.FindComponents<AntDecimal>().Take(2).Select(c => c.Instance.ReadOnly)); // the two totals
+
+        using var excel = ExcelFactory.Create();
+        var sheet = excel.CreateSheet("模板");
+        sheet.SetRowValues(1, 0, "摘要", "科目名称", "借方金额", "贷方金额");
+        sheet.SetRowValues(2, 0, "收现金", "库存现金", 100, "");
+        sheet.SetRowValues(3, 0, "收现金", "主营业务收入", "", 100);
+        sheet.SetRowValues(4, 0, "", "库存现金", 50, "");
+        sheet.SetRowValues(5, 0, "付款", "无此科目", "", 50);
+        var import = ctx.Render<VoucherImport>();
+        var upload = import.WaitForComponent<KUpload>();
+        await import.InvokeAsync(() => upload.Instance.OnFilesChanged([new FileDataInfo { Name = "凭证.xlsx", Bytes = excel.SaveToStream().ToArray() }]));
+        import.WaitForAssertion(() => Assert.Contains("2 条错误", import.Markup));
+        Assert.DoesNotContain("确认导入", import.Markup);
     }
 
     [Fact]
@@ -112,5 +145,9 @@ public class FinanceVoucherTests
         Assert.Equal([(ids["6602"], 30m, 0m), (ids["1002"], 0m, 30m)],
             (await s.GetVoucherAsync(vouchers[1].Id)).Entries.OrderBy(e => e.SortOrder).Select(e => (e.AccountId, e.DebitAmount, e.CreditAmount)));
         Assert.Equal("没有可导入的数据", (await s.ImportVouchersAsync([], DateTime.Today, type.Id)).Message);
+
+        var many = Enumerable.Range(3, 100).SelectMany(g => new VoucherImportItem[] { new() { GroupId = g, Summary = "收", AccountId = ids["1001"], DebitAmount = 1 }, new() { GroupId = g, Summary = "收", AccountId = ids["6001"], CreditAmount = 1 } });
+        Assert.True((await s.ImportVouchersAsync([.. many], DateTime.Today, type.Id)).IsValid);
+        Assert.Equal(102, (await s.QueryVouchersAsync(Fin.Criteria())).PageData.Select(v => v.VoucherNo).Distinct().Count());
     }
 }

@@ -43,6 +43,12 @@ public class OARequestTests
         Assert.Equal(("Expense", "Verifing", "/oa/expense"), (flow.FlowCode, flow.BizStatus, flow.BizUrl));
         var task = Assert.Single((await app.Get<IApprovalService>().GetMyPendingTasksAsync(new PagingCriteria())).PageData);
         Assert.Equal((flow.Id, "FlowDef_Expense_Approval1", "admin", "管理员"), (task.FlowId, task.NodeId, task.AssigneeId, task.AssigneeName));
+        Assert.Equal("只有草稿或退回状态的单据才能提交", (await oa.SubmitExpenseAsync(saved)).Message);
+        Assert.Single((await app.Get<IApprovalService>().GetMyPendingTasksAsync(new PagingCriteria())).PageData);
+
+        var direct = new ExpenseReimbursement { ExpType = "差旅报销", Amount = 50 }; // submitted without a save
+        Assert.True((await oa.SubmitExpenseAsync(direct)).IsValid);
+        Assert.Equal($"报销申请-管理员({direct.ExpNo})", (await new Database().QueryAsync<SysFlow>(f => f.BizId == direct.Id)).BizName);
     }
 
     [Fact]
@@ -68,6 +74,13 @@ public class OARequestTests
         await db.SaveAsync(flowDef);
         trip.EndDate = trip.StartDate;
         Assert.Contains("流程未配置或未发布", (await oa.SubmitTripAsync(trip)).Message);
+        var vehicleNode = await db.QueryByIdAsync<SysFlowNode>("FlowDef_VehicleUsage_Approval1");
+        (vehicleNode.ApproverType, vehicleNode.ApproverIds) = ("Role", "无人角色");
+        await db.SaveAsync(vehicleNode);
+        var vehicle = new VehicleUsageRequest { Destination = "机场", UseDate = DateTime.Today };
+        await oa.SaveVehicleAsync(vehicle);
+        Assert.Contains("没有审批人", (await oa.SubmitVehicleAsync(vehicle)).Message);
+        Assert.Equal("Draft", (await oa.GetVehicleAsync(vehicle.Id)).BizStatus);
         await db.DeleteAsync<SysFlowNode>("FlowDef_SealUsage_Approval1");
         var seal = new SealUsageRequest { SealType = "公章", FileName = "合同" };
         await oa.SaveSealAsync(seal);
@@ -84,6 +97,7 @@ public class OARequestTests
         using var app = await TestApp.CreateAsync();
         var row = new ContractSigningRequest { ContractName = "服务", PartyA = "甲", PartyB = "乙", ContractAmount = 1 };
         await app.Get<IOAService>().SaveContractAsync(row);
+        await new Database().DeleteAsync<SysFlow>(f => f.BizId == row.Id); // a request with no flow yet
         using var ctx = Ui(app);
         var cut = ctx.Render(b =>
         {
@@ -107,6 +121,7 @@ public class OARequestTests
         cut.WaitForAssertion(() => Assert.Contains("确定要提交审批吗？", cut.Markup));
         await cut.InvokeAsync(() => page.Edit(row));
         cut.WaitForAssertion(() => Assert.Contains("编辑合同签订", cut.Markup));
+        Assert.Contains("新建表单，暂无流程信息", cut.Markup); // the form of a request with no flow settles
     }
 
     [Fact]

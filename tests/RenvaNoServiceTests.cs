@@ -9,7 +9,7 @@ public class RnMonthRow : EntityBase
     public string YearMouth { get; set; }
     public string Dept { get; set; }
     public string Title { get; set; }
-    public string File { get; set; }
+    public string Photo { get; set; }
 }
 
 public class RenvaNoServiceTests
@@ -34,13 +34,13 @@ public class RenvaNoServiceTests
         using var app = await TestApp.CreateAsync();
         var s = await SetupAsync(app);
         var row = new RnMonthRow { YearMouth = Month(0), Title = "附件" };
-        var info = new UploadInfo<RnMonthRow>(row) { Files = { ["File"] = [new FileDataInfo { Name = "a.txt", Bytes = [1, 2] }] } };
-        Assert.True((await s.SaveEntityAsync(info, "File", nameof(RnMonthRow))).IsValid);
+        var info = new UploadInfo<RnMonthRow>(row) { Files = { ["Photo"] = [new FileDataInfo { Name = "a.txt", Bytes = [1, 2] }] } };
+        Assert.True((await s.SaveEntityAsync(info, "Photo", nameof(RnMonthRow))).IsValid);
         Assert.True((await s.SaveEntityAsync(new UploadInfo<RnMonthRow>(new RnMonthRow { YearMouth = Month(1), Title = "无附件" }))).IsValid);
 
         var all = await s.QueryAllAsync<RnMonthRow>(new PagingCriteria(), nameof(RnMonthRow), "YearMouth", "RnPerm", "Dept");
         Assert.Equal(2, all.TotalCount);
-        Assert.Equal(row.Id, all.PageData.Single(r => r.Title == "附件").File);
+        Assert.Equal(row.Id, all.PageData.Single(r => r.Title == "附件").Photo);
         var path = Config.GetUploadPath(Assert.Single(await new Database().QueryListAsync<SysFile>(f => f.BizId == row.Id)).Path);
         Assert.True(System.IO.File.Exists(path));
 
@@ -88,7 +88,9 @@ public class RenvaNoServiceTests
         var dev = new SysOrganization { Code = "D", Name = "研发部" };
         await db.InsertAsync(sales);
         await db.InsertAsync(dev);
-        await db.InsertAsync(new SysDictionary { Category = "RnPerm", Name = "销售部门" });
+        var part = new SysOrganization { Code = "P", Name = "销售" };
+        await db.InsertAsync(part);
+        await db.InsertAsync(new SysDictionary { Category = "RnPerm", Name = "销售部" });
 
         async Task<int> CountAs(string orgNo)
         {
@@ -103,6 +105,7 @@ public class RenvaNoServiceTests
         Assert.Equal(3, await CountAs("admin"));
         Assert.Equal(2, await CountAs(dev.Id));
         Assert.Equal(3, await CountAs(sales.Id));
+        Assert.Equal(0, await CountAs(part.Id)); // "销售" is only part of the whitelisted "销售部"
         Assert.Equal(0, await CountAs(null));
     }
 }

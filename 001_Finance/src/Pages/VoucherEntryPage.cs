@@ -98,5 +98,5 @@ public class VoucherEntryPage : BaseTablePage<FinVoucher>
     }
 
     [Action(Name = "刷新", Icon = "reload")]
-    public void Refresh() => Table.RefreshAsync();
+    public Task Refresh() => Table.RefreshAsync();
 }

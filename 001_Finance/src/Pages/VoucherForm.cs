@@ -202,7 +202,7 @@ public class VoucherForm : BaseForm<FinVoucher, FinVoucherEntry>
                     if (v.HasValue)
                         debitTotal = v.Value;
                 }));
-                b.AddComponentParameter(3, "ReadOnly", "true");
+                b.AddComponentParameter(3, "ReadOnly", true);
                 b.CloseComponent();
             });
             BuildItem(row, 1, 12, "贷方合计", false, b =>
@@ -214,7 +214,7 @@ public class VoucherForm : BaseForm<FinVoucher, FinVoucherEntry>
                     if (v.HasValue)
                         creditTotal = v.Value;
                 }));
-                b.AddComponentParameter(3, "ReadOnly", "true");
+                b.AddComponentParameter(3, "ReadOnly", true);
                 b.CloseComponent();
             });
         });

@@ -133,6 +133,9 @@ public class VoucherImport : BaseComponent
                 // Messages are joined so one row can show several problems at once, e.g. "摘要为空;
                 // 科目为空".
                 item.Error = string.Join("; ", errors);
+                // Each invalid row counts once, so it blocks the import as an unmatched row does.
+                if (errors.Count > 0)
+                    errorCount++;
                 importRows.Add(item);
             }
 
@@ -326,8 +329,8 @@ public class VoucherImport : BaseComponent
 
         if (importRows.Count > 0)
         {
-            builder.OpenElement(39, "AntDivider");
-            builder.CloseElement();
+            builder.OpenComponent<AntDesign.Divider>(39);
+            builder.CloseComponent();
 
             builder.OpenElement(40, "div");
             builder.AddAttribute(41, "style", "margin-bottom: 8px");
@@ -368,8 +371,8 @@ public class VoucherImport : BaseComponent
             builder.CloseComponent();
         }
 
-        builder.OpenElement(65, "AntDivider");
-        builder.CloseElement();
+        builder.OpenComponent<AntDesign.Divider>(65);
+        builder.CloseComponent();
 
         builder.OpenElement(66, "div");
         builder.AddAttribute(67, "style", "text-align: right");

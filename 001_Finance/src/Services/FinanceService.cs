@@ -43,13 +43,9 @@ class FinanceService(Context context) : ServiceBase(context), IFinanceService
         var model = old ?? new FinAccount();
         model.FillModel(info);
 
-        // The duplicate-code check runs only for new accounts, so editing an account can change
-        // its code to one already in use.
-        if (model.IsNew)
-        {
-            var exist = await db.QueryAsync<FinAccount>(a => a.Code == model.Code);
-            if (exist != null) return Result.Error("科目编码 " + model.Code + " 已存在");
-        }
+        // A new or edited account may not take a code another account already uses.
+        var exist = await db.QueryAsync<FinAccount>(a => a.Code == model.Code && a.Id != model.Id);
+        if (exist != null) return Result.Error("科目编码 " + model.Code + " 已存在");
 
         // Level is taken from the parent and the parent is marked as non-leaf. If the parent is
         // missing, Level keeps the submitted value.
@@ -187,11 +183,10 @@ class FinanceService(Context context) : ServiceBase(context), IFinanceService
     public async Task<Result> OpenPeriodAsync(FinPeriod info)
     {
         var db = Database;
-        var periods = await db.QueryListAsync<FinPeriod>(p => p.Year == info.Year);
+        var periods = await db.QueryListAsync<FinPeriod>();
         foreach (var p in periods)
         {
-            // Exactly one period of the given year stays open; periods of other years keep their
-            // flag.
+            // Exactly one period stays open, whatever its year.
             p.IsOpen = p.Id == info.Id;
             await db.SaveAsync(p);
         }
@@ -690,8 +685,9 @@ class FinanceService(Context context) : ServiceBase(context), IFinanceService
         var items = new List<TrialBalanceItem>();
         foreach (var acct in allAccounts.OrderBy(a => a.Code))
         {
-            // Accounts with no balance row still appear, with zeros.
-            var bal = balances.FirstOrDefault(b => b.AccountId == acct.Id);
+            // Accounts with no balance row still appear, with zeros. Where several months match,
+            // the latest one is shown.
+            var bal = balances.Where(b => b.AccountId == acct.Id).OrderByDescending(b => b.Year).ThenByDescending(b => b.Month).FirstOrDefault();
             items.Add(new TrialBalanceItem
             {
                 Code = acct.Code,
@@ -1528,13 +1524,13 @@ class FinanceService(Context context) : ServiceBase(context), IFinanceService
             // stored as ClosingDebit 0 and ClosingCredit 70.
             if (account.Direction == "Debit")
             {
-                balance.ClosingDebit = balance.OpeningDebit + balance.CurrentDebit - balance.CurrentCredit;
+                balance.ClosingDebit = balance.OpeningDebit - balance.OpeningCredit + balance.CurrentDebit - balance.CurrentCredit;
                 balance.ClosingCredit = 0;
                 if (balance.ClosingDebit < 0) { balance.ClosingCredit = -balance.ClosingDebit; balance.ClosingDebit = 0; }
             }
             else
             {
-                balance.ClosingCredit = balance.OpeningCredit + balance.CurrentCredit - balance.CurrentDebit;
+                balance.ClosingCredit = balance.OpeningCredit - balance.OpeningDebit + balance.CurrentCredit - balance.CurrentDebit;
                 balance.ClosingDebit = 0;
                 if (balance.ClosingCredit < 0) { balance.ClosingDebit = -balance.ClosingCredit; balance.ClosingCredit = 0; }
             }
@@ -1572,7 +1568,7 @@ class FinanceService(Context context) : ServiceBase(context), IFinanceService
             {
                 var voucher = new FinVoucher
                 {
-                    VoucherNo = $"PZ{DateTime.Now:yyyyMMddHHmmss}{new Random().Next(100, 999)}",
+                    VoucherNo = $"PZ{DateTime.Now:yyyyMMddHHmmss}{group.Key:D3}",
                     VoucherDate = date,
                     VoucherTypeId = typeId,
                     PeriodId = openPeriod?.Id,

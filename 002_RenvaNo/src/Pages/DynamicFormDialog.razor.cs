@@ -310,10 +310,10 @@ public class DynamicFormDialog : BaseComponent
         {
             foreach (var field in Fields.Where(f => f.Required))
             {
-                // A field counts as missing when its key is absent, its value is null, or its text
-                // form is blank. The first missing field stops the submit.
+                // A field counts as missing when its key is absent, its value is null, its text
+                // form is blank or it is an empty selection. The first missing field stops the submit.
                 if (!FormModel.Data.ContainsKey(field.Id) || FormModel.Data[field.Id] == null ||
-                    string.IsNullOrWhiteSpace(FormModel.Data[field.Id]?.ToString()))
+                    string.IsNullOrWhiteSpace(FormModel.Data[field.Id]?.ToString()) || FormModel.Data[field.Id] is string[] { Length: 0 })
                 {
                     UI.Warning($"请填写字段：{field.Label}");
                     return;

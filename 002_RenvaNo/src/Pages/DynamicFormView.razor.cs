@@ -42,7 +42,10 @@ public class DynamicFormView : BaseComponent, IAuthComponent
         var uri = Navigation.Uri;
         var returnUrlIdx = uri.IndexOf("?returnUrl=", StringComparison.OrdinalIgnoreCase);
         if (returnUrlIdx >= 0)
-            ReturnUrl = uri[(returnUrlIdx + 11)..];
+            ReturnUrl = Uri.UnescapeDataString(uri[(returnUrlIdx + 11)..]);
+        // Only a local path is taken as the return address.
+        if (ReturnUrl?.StartsWith('/') != true || ReturnUrl.StartsWith("//") || ReturnUrl.StartsWith("/\\"))
+            ReturnUrl = null;
 
         FormDef = await Service.GetFormDefAsync(FormDefId);
         if (FormDef is null)
@@ -391,7 +394,7 @@ public class DynamicFormView : BaseComponent, IAuthComponent
         {
             foreach (var field in Fields.Where(f => f.Required))
             {
-                if (!FormModel.Data.ContainsKey(field.Id) || FormModel.Data[field.Id] == null || string.IsNullOrWhiteSpace(FormModel.Data[field.Id]?.ToString()))
+                if (!FormModel.Data.ContainsKey(field.Id) || FormModel.Data[field.Id] == null || string.IsNullOrWhiteSpace(FormModel.Data[field.Id]?.ToString()) || FormModel.Data[field.Id] is string[] { Length: 0 })
                 {
                     UI.Warning("请填写字段：" + field.Label);
                     return;

@@ -220,11 +220,17 @@ public class FormDesigner : BaseTablePage<FormFieldSchema>
     }
 
     /// <summary>
-    /// Saves first so that the entry page reads the current layout. If the save fails, navigation
-    /// does not happen.
+    /// Saves first so that the entry page reads the current layout. A design with no fields is not
+    /// saved, and if the save fails, navigation does not happen.
     /// </summary>
     public async Task Preview()
     {
+        if (Fields.Count == 0)
+        {
+            UI.Warning("请至少添加一个字段");
+            return;
+        }
+
         FormDef!.Schema = FormFieldSchemaHelper.Serialize(Fields);
         var result = await Service.SaveFormDefAsync(FormDef);
         if (!result.IsValid)

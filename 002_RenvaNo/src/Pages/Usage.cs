@@ -87,9 +87,8 @@ public class Usage : BasePage
             var parts = code.Split('_');
             if (parts.Length >= 3)
             {
-                // parts[1] 可能是模块ID
+                // parts[1] 可能是模块ID；只有模块本身的权限不代表拥有按钮权限
                 var moduleFromCode = parts[1];
-                if (_permissions.Contains(moduleFromCode)) return true;
 
                 // 也支持全局快捷: prefix_module（如 'b_<moduleId>' 或 'b_Module'）
                 var shortKey = parts[0] + "_" + moduleFromCode;
@@ -248,7 +247,8 @@ public class Usage : BasePage
                     string content = usage?.Content ?? "(无内容)";
                     builder.Div("kui-markdown", () =>
                     {
-                        builder.AddMarkupContent(0, content);
+                        // Scripts and event handlers are removed; text, images and styles stay.
+                        builder.AddMarkupContent(0, new Ganss.Xss.HtmlSanitizer().Sanitize(content));
                     });
                 }
                 else

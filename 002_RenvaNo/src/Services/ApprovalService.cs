@@ -25,7 +25,7 @@ internal class ApprovalService(Context context) : ServiceBase(context), IApprova
             var roleIds = node.ApproverIds?.Split(',', StringSplitOptions.RemoveEmptyEntries) ?? [];
             foreach (var roleName in roleIds)
             {
-                var role = await db.QueryAsync<SysRole>(r => r.Name == roleName);
+                var role = await db.QueryByIdAsync<SysRole>(roleName) ?? await db.QueryAsync<SysRole>(r => r.Name == roleName);
                 if (role != null)
                 {
                     var userRoles = await db.QueryListAsync<SysUserRole>(ur => ur.RoleId == role.Id);
@@ -36,6 +36,16 @@ internal class ApprovalService(Context context) : ServiceBase(context), IApprova
                             result.Add((user.UserName ?? user.Id, user.Name ?? user.UserName));
                     }
                 }
+            }
+        }
+        else if (node.ApproverType == "Dept")
+        {
+            // The members of each department, found by id, code or name.
+            foreach (var deptId in node.ApproverIds?.Split(',', StringSplitOptions.RemoveEmptyEntries) ?? [])
+            {
+                var org = await db.QueryByIdAsync<SysOrganization>(deptId) ?? await db.QueryAsync<SysOrganization>(o => o.Code == deptId || o.Name == deptId);
+                foreach (var user in org == null ? [] : await db.QueryListAsync<SysUser>(u => u.OrgNo == org.Id))
+                    result.Add((user.UserName ?? user.Id, user.Name ?? user.UserName));
             }
         }
         else
@@ -420,6 +430,7 @@ internal class ApprovalService(Context context) : ServiceBase(context), IApprova
             }
 
             var assignees = await GetAssigneesAsync(d, firstApprovalNode);
+            if (assignees.Count == 0) throw new Exception($"审批节点【{firstApprovalNode.NodeName}】没有审批人");
             foreach (var (userName, userDisplayName) in assignees)
             {
                 var task = new SysFlowTask
@@ -448,7 +459,7 @@ internal class ApprovalService(Context context) : ServiceBase(context), IApprova
     /// <param name="info">表单数据信息。</param>
     public async Task<Result> DeleteFormDataAsync(SysFormData info)
     {
-        if (info.Status == "Approving")
+        if ((await Database.QueryByIdAsync<SysFormData>(info.Id))?.Status == "Approving")
             return Result.Error("审批中的表单不能删除");
         return await Database.TransactionAsync("删除", async db =>
         {
@@ -524,6 +535,7 @@ internal class ApprovalService(Context context) : ServiceBase(context), IApprova
             await d.SaveAsync(formData);
 
             var assignees = await GetAssigneesAsync(d, firstApprovalNode);
+            if (assignees.Count == 0) throw new Exception($"审批节点【{firstApprovalNode.NodeName}】没有审批人");
             foreach (var (userName, userDisplayName) in assignees)
             {
                 var task = new SysFlowTask
@@ -918,7 +930,14 @@ SELECT * FROM (
                 flow.PrevBy = CurrentUser?.UserName;
                 await d.SaveAsync(flow);
 
+                foreach (var t in await d.QueryListAsync<SysFlowTask>(p => p.FlowId == flow.Id && p.NodeId == task.NodeId && p.Status == "Pending"))
+                {
+                    t.Status = "Cancelled";
+                    await d.SaveAsync(t);
+                }
+
                 var assignees = await GetAssigneesAsync(d, nextNode!);
+                if (assignees.Count == 0) throw new Exception($"审批节点【{nextNode.NodeName}】没有审批人");
                 foreach (var (userName, userDisplayName) in assignees)
                 {
                     var newTask = new SysFlowTask

@@ -41,10 +41,9 @@ public static class PagePermissionHelper
         var inAllowed = false;
         if (!string.IsNullOrWhiteSpace(orgName) && records is not null)
         {
-            // Matching is by substring, so a dictionary entry named "Sales and Marketing"
-            // whitelists a department named "Sales".
+            // A dictionary entry whitelists the department whose name it holds exactly.
             inAllowed = records.Any(d => !string.IsNullOrWhiteSpace(d.Name)
-                                         && d.Name.Contains(orgName));
+                                         && d.Name == orgName);
         }
 
         if (inAllowed)

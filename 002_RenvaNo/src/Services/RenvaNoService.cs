@@ -110,7 +110,7 @@ public class RenvaNoService(Context context) : ServiceBase(context), IRenvaNoSer
         var fileFile = info.Files?.GetAttachFiles(fileFieldName, fileGroupName);
         return await database.TransactionAsync("保存", async db =>
         {
-            await db.AddFilesAsync(fileFile, model.Id, key => ((dynamic)model).File = key);
+            await db.AddFilesAsync(fileFile, model.Id, key => typeof(T).GetProperty(fileFieldName)?.SetValue(model, key));
             await db.SaveAsync(model);
             info.Model.Id = model.Id;
         }, info.Model);

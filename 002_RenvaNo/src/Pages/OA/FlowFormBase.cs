@@ -18,6 +18,7 @@ public class FlowFormBase<T> : BaseForm<T> where T : FlowEntity, new()
     private IApprovalService ApprovalService = null!;
     private List<FlowProcessStep>? FlowSteps;
     private string? _flowBizId;
+    private string? _stepsLookedUpId;
 
     protected override async Task OnInitFormAsync()
     {
@@ -83,14 +84,15 @@ public class FlowFormBase<T> : BaseForm<T> where T : FlowEntity, new()
     {
         await base.OnAfterRenderAsync(firstRender);
 
-        // Retries the lookup after each render while steps are still missing, e.g. once the record
-        // has been saved and gained an id; every later render repeats it for records that never
-        // get a flow.
+        // Retries the lookup once per record id while steps are still missing, e.g. once the
+        // record has been saved and gained an id; a record that never gets a flow is not looked
+        // up again.
         if (FlowSteps == null)
         {
             var entityId = Model.Data?.Id;
-            if (entityId != null)
+            if (entityId != null && entityId != _stepsLookedUpId)
             {
+                _stepsLookedUpId = entityId;
                 await RefreshFlowStepsAsync();
                 await StateChangedAsync();
             }

@@ -62,6 +62,8 @@ internal class OAService : ServiceBase, IOAService
 
     public async Task<Result> SubmitExpenseAsync(ExpenseReimbursement info)
     {
+        // A request not yet stored gets its number and applicant as a draft first.
+        if (await Database.QueryByIdAsync<ExpenseReimbursement>(info.Id) == null) await SaveExpenseAsync(info);
         return await SubmitFlowAsync(info, FlowExpense,
             bizNo: info.ExpNo,
             bizName: $"报销申请-{info.ApplyName}({info.ExpNo})",
@@ -108,6 +110,7 @@ internal class OAService : ServiceBase, IOAService
 
     public async Task<Result> SubmitTripAsync(BusinessTripRequest info)
     {
+        if (await Database.QueryByIdAsync<BusinessTripRequest>(info.Id) == null) await SaveTripAsync(info);
         return await SubmitFlowAsync(info, FlowTrip,
             bizNo: info.TripNo,
             bizName: $"出差申请-{info.ApplyName}({info.TripNo})",
@@ -129,7 +132,8 @@ internal class OAService : ServiceBase, IOAService
         [nameof(PurchaseRequest)] = "/oa/purchase",
         [nameof(RecruitmentRequest)] = "/oa/recruitment",
         [nameof(MeetingRequest)] = "/oa/meeting",
-        [nameof(LeaveRequest)] = "/oa/leave"
+        [nameof(LeaveRequest)] = "/oa/leave",
+        [nameof(PaymentRequest)] = "/oa/payment"
     };
 
     #endregion
@@ -171,6 +175,7 @@ internal class OAService : ServiceBase, IOAService
 
     public async Task<Result> SubmitVehicleAsync(VehicleUsageRequest info)
     {
+        if (await Database.QueryByIdAsync<VehicleUsageRequest>(info.Id) == null) await SaveVehicleAsync(info);
         return await SubmitFlowAsync(info, FlowVehicle,
             bizNo: info.VehicleNo,
             bizName: $"用车申请-{info.ApplyName}({info.VehicleNo})",
@@ -217,6 +222,7 @@ internal class OAService : ServiceBase, IOAService
 
     public async Task<Result> SubmitSealAsync(SealUsageRequest info)
     {
+        if (await Database.QueryByIdAsync<SealUsageRequest>(info.Id) == null) await SaveSealAsync(info);
         return await SubmitFlowAsync(info, FlowSeal,
             bizNo: info.SealNo,
             bizName: $"用印申请-{info.ApplyName}({info.SealNo})",
@@ -263,6 +269,7 @@ internal class OAService : ServiceBase, IOAService
 
     public async Task<Result> SubmitOvertimeAsync(OvertimeRequest info)
     {
+        if (await Database.QueryByIdAsync<OvertimeRequest>(info.Id) == null) await SaveOvertimeAsync(info);
         return await SubmitFlowAsync(info, FlowOvertime,
             bizNo: info.OvertimeNo,
             bizName: $"加班申请-{info.ApplyName}({info.OvertimeNo})",
@@ -309,6 +316,7 @@ internal class OAService : ServiceBase, IOAService
 
     public async Task<Result> SubmitContractAsync(ContractSigningRequest info)
     {
+        if (await Database.QueryByIdAsync<ContractSigningRequest>(info.Id) == null) await SaveContractAsync(info);
         return await SubmitFlowAsync(info, FlowContract,
             bizNo: info.ContractNo,
             bizName: $"合同签订申请-{info.ApplyName}({info.ContractNo})",
@@ -355,6 +363,7 @@ internal class OAService : ServiceBase, IOAService
 
     public async Task<Result> SubmitPurchaseAsync(PurchaseRequest info)
     {
+        if (await Database.QueryByIdAsync<PurchaseRequest>(info.Id) == null) await SavePurchaseAsync(info);
         return await SubmitFlowAsync(info, FlowPurchase,
             bizNo: info.PurchaseNo,
             bizName: $"采购申请-{info.ApplyName}({info.PurchaseNo})",
@@ -401,6 +410,7 @@ internal class OAService : ServiceBase, IOAService
 
     public async Task<Result> SubmitRecruitmentAsync(RecruitmentRequest info)
     {
+        if (await Database.QueryByIdAsync<RecruitmentRequest>(info.Id) == null) await SaveRecruitmentAsync(info);
         return await SubmitFlowAsync(info, FlowRecruitment,
             bizNo: info.RecruitNo,
             bizName: $"招聘申请-{info.ApplyName}({info.RecruitNo})",
@@ -447,6 +457,7 @@ internal class OAService : ServiceBase, IOAService
 
     public async Task<Result> SubmitMeetingAsync(MeetingRequest info)
     {
+        if (await Database.QueryByIdAsync<MeetingRequest>(info.Id) == null) await SaveMeetingAsync(info);
         return await SubmitFlowAsync(info, FlowMeeting,
             bizNo: info.MeetingNo,
             bizName: $"会议申请-{info.ApplyName}({info.MeetingNo})",
@@ -543,6 +554,7 @@ internal class OAService : ServiceBase, IOAService
     /// </summary>
     public async Task<Result> SubmitLeaveRequestAsync(LeaveRequest info)
     {
+        if (await Database.QueryByIdAsync<LeaveRequest>(info.Id) == null) await SaveLeaveRequestAsync(info);
         return await SubmitFlowAsync(info, "Leave",
             bizNo: info.LeaveNo,
             bizName: $"请假申请-{info.ApplyName}({info.LeaveNo})",
@@ -645,6 +657,8 @@ internal class OAService : ServiceBase, IOAService
     {
         // 1. 判断新增 or 编辑 → 查DB取现有记录或创建新记录
         T? model = await Database.QueryByIdAsync<T>(info.Id);
+        if (model?.BizStatus is "Verifing" or "Pass")
+            return Result.Error("只有草稿或退回状态的单据才能提交");
         model = model ?? new T();
 
         // 2. 将前端数据回填到 model
@@ -686,6 +700,7 @@ internal class OAService : ServiceBase, IOAService
             model.BizStatus = "Verifing";
             model.CurrStep = firstApprovalNode.NodeName;
             var assignees = await GetFlowAssigneesAsync(d, firstApprovalNode);
+            if (assignees.Count == 0) throw new Exception($"审批节点【{firstApprovalNode.NodeName}】没有审批人");
             model.CurrBy = assignees.FirstOrDefault().Id ?? "";
             await d.SaveAsync(model);
 
@@ -748,6 +763,16 @@ internal class OAService : ServiceBase, IOAService
             {
                 var users = await db.QueryListAsync<Known.Entities.SysUser>(u => u.Role == roleId);
                 foreach (var u in users)
+                    result.Add((u.UserName ?? u.Id, u.Name ?? u.UserName));
+            }
+        }
+        else if (node.ApproverType == "Dept")
+        {
+            // The members of each department, found by id, code or name.
+            foreach (var deptId in ids)
+            {
+                var org = await db.QueryByIdAsync<Known.Entities.SysOrganization>(deptId) ?? await db.QueryAsync<Known.Entities.SysOrganization>(o => o.Code == deptId || o.Name == deptId);
+                foreach (var u in org == null ? [] : await db.QueryListAsync<Known.Entities.SysUser>(x => x.OrgNo == org.Id))
                     result.Add((u.UserName ?? u.Id, u.Name ?? u.UserName));
             }
         }

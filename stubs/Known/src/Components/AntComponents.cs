@@ -13,7 +13,11 @@ public class AntInput : Input<string> { }
 public class AntTextArea : TextArea { }
 
 /// <summary>数值输入框。</summary>
-public class AntDecimal : InputNumber<decimal?> { }
+public class AntDecimal : InputNumber<decimal?>
+{
+    /// <summary>只读时不可输入。</summary>
+    [Parameter] public bool ReadOnly { get => Disabled; set => Disabled = value; }
+}
 
 /// <summary>日期选择框。</summary>
 public class AntDatePicker : DatePicker<DateTime?> { }
