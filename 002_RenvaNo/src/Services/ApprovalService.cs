@@ -40,11 +40,9 @@ internal class ApprovalService(Context context) : ServiceBase(context), IApprova
         }
         else if (node.ApproverType == "Dept")
         {
-            // The members of each department, found by id, code or name.
             foreach (var deptId in node.ApproverIds?.Split(',', StringSplitOptions.RemoveEmptyEntries) ?? [])
             {
-                var org = await db.QueryByIdAsync<SysOrganization>(deptId) ?? await db.QueryAsync<SysOrganization>(o => o.Code == deptId || o.Name == deptId);
-                foreach (var user in org == null ? [] : await db.QueryListAsync<SysUser>(u => u.OrgNo == org.Id))
+                foreach (var user in await GetDeptUsersAsync(db, deptId))
                     result.Add((user.UserName ?? user.Id, user.Name ?? user.UserName));
             }
         }
@@ -61,7 +59,18 @@ internal class ApprovalService(Context context) : ServiceBase(context), IApprova
             }
         }
 
+        // A node that reaches nobody stops the transaction that assigns its tasks.
+        if (result.Count == 0) throw new Exception($"审批节点【{node.NodeName}】没有审批人");
         return [.. result.GroupBy(x => x.userName).Select(g => g.First())];
+    }
+
+    /// <summary>
+    /// 获取部门的用户，部门按ID、编码或名称查找。
+    /// </summary>
+    internal static async Task<List<SysUser>> GetDeptUsersAsync(Database db, string deptId)
+    {
+        var org = await db.QueryByIdAsync<SysOrganization>(deptId) ?? await db.QueryAsync<SysOrganization>(o => o.Code == deptId || o.Name == deptId);
+        return org == null ? [] : await db.QueryListAsync<SysUser>(u => u.OrgNo == org.Id);
     }
     /// <summary>
     /// 分页查询流程定义。
@@ -430,7 +439,6 @@ internal class ApprovalService(Context context) : ServiceBase(context), IApprova
             }
 
             var assignees = await GetAssigneesAsync(d, firstApprovalNode);
-            if (assignees.Count == 0) throw new Exception($"审批节点【{firstApprovalNode.NodeName}】没有审批人");
             foreach (var (userName, userDisplayName) in assignees)
             {
                 var task = new SysFlowTask
@@ -535,7 +543,6 @@ internal class ApprovalService(Context context) : ServiceBase(context), IApprova
             await d.SaveAsync(formData);
 
             var assignees = await GetAssigneesAsync(d, firstApprovalNode);
-            if (assignees.Count == 0) throw new Exception($"审批节点【{firstApprovalNode.NodeName}】没有审批人");
             foreach (var (userName, userDisplayName) in assignees)
             {
                 var task = new SysFlowTask
@@ -937,7 +944,6 @@ SELECT * FROM (
                 }
 
                 var assignees = await GetAssigneesAsync(d, nextNode!);
-                if (assignees.Count == 0) throw new Exception($"审批节点【{nextNode.NodeName}】没有审批人");
                 foreach (var (userName, userDisplayName) in assignees)
                 {
                     var newTask = new SysFlowTask

@@ -768,11 +768,9 @@ internal class OAService : ServiceBase, IOAService
         }
         else if (node.ApproverType == "Dept")
         {
-            // The members of each department, found by id, code or name.
             foreach (var deptId in ids)
             {
-                var org = await db.QueryByIdAsync<Known.Entities.SysOrganization>(deptId) ?? await db.QueryAsync<Known.Entities.SysOrganization>(o => o.Code == deptId || o.Name == deptId);
-                foreach (var u in org == null ? [] : await db.QueryListAsync<Known.Entities.SysUser>(x => x.OrgNo == org.Id))
+                foreach (var u in await ApprovalService.GetDeptUsersAsync(db, deptId))
                     result.Add((u.UserName ?? u.Id, u.Name ?? u.UserName));
             }
         }
