@@ -25,10 +25,11 @@ public class FlowFormBase<T> : BaseForm<T> where T : FlowEntity, new()
     /// </summary>
     protected TabModel Tab { get; private set; } = null!;
     /// <summary>
-    /// Null means not loaded yet, and OnAfterRenderAsync retries the load. An empty list means
-    /// nothing to show, and the panel shows the empty message.
+    /// Null means not loaded yet, and OnAfterRenderAsync retries the load once for each record id.
+    /// An empty list means nothing to show, and the panel shows the empty message.
     /// </summary>
     protected List<FlowProcessStep>? FlowSteps;
+    private string? _stepsLookedUpId;
     /// <summary>
     /// Set only when an existing flow is found. It is the flow's Id, not the entity's Id.
     /// </summary>
@@ -60,8 +61,8 @@ public class FlowFormBase<T> : BaseForm<T> where T : FlowEntity, new()
         else
         {
             var bizId = Model.Data?.Id;
-            // A saved record without an Id, or with a blank Id, leaves FlowSteps null.
-            // OnAfterRenderAsync only retries when the Id is not null.
+            // A saved record without an Id, with a blank Id or without a flow leaves FlowSteps null.
+            // OnAfterRenderAsync retries only when the Id is not null and has not been looked up.
             if (!string.IsNullOrWhiteSpace(bizId))
             {
                 var flow = await ApprovalService.GetFlowByBizIdAsync(bizId);
@@ -123,9 +124,10 @@ public class FlowFormBase<T> : BaseForm<T> where T : FlowEntity, new()
     {
         await base.OnAfterRenderAsync(firstRender);
 
-        // 如果表单加载完成且流程步骤未加载，尝试加载
-        if (FlowSteps == null && Model.Data?.Id != null)
+        // 如果表单加载完成且流程步骤未加载，按每个记录Id尝试加载一次
+        if (FlowSteps == null && Model.Data?.Id != null && Model.Data.Id != _stepsLookedUpId)
         {
+            _stepsLookedUpId = Model.Data.Id;
             await RefreshFlowStepsAsync();
             await StateChangedAsync();
         }

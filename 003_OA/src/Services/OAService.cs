@@ -529,7 +529,11 @@ class OAService : ServiceBase, IOAService
         }
         return await Database.TransactionAsync("删除", async d =>
         {
-            foreach (var info in infos) await d.DeleteAsync<T>(info.Id);
+            foreach (var info in infos)
+            {
+                await d.DeleteAsync<T>(info.Id);
+                await d.DeleteAsync<SysFlow>(f => f.BizId == info.Id && f.BizStatus == "Draft");
+            }
         });
     }
 
@@ -540,6 +544,7 @@ class OAService : ServiceBase, IOAService
         string bizName, string logNote, string bizUrl = "") where T : FlowEntity, new()
     {
         var model = await Database.QueryByIdAsync<T>(info.Id) ?? new T();
+        if (model.BizStatus is "Verifing" or "Pass") return Result.Error("只有草稿或退回状态的单据才能提交");
         model.FillModel(info);
         model.CompNo = CurrentUser?.CompNo;
         var result = model.ValidCommit(Context);
@@ -565,6 +570,7 @@ class OAService : ServiceBase, IOAService
             model.BizStatus = "Verifing";
             model.CurrStep = firstApprovalNode.NodeName;
             var assignees = await GetFlowAssigneesAsync(d, firstApprovalNode);
+            if (assignees.Count == 0) throw new Exception($"审批节点【{firstApprovalNode.NodeName}】没有审批人");
             model.CurrBy = assignees.FirstOrDefault().UserName ?? "";
             await d.SaveAsync(model);
             await UpdateFlowFieldsAsync(d, model);
@@ -678,6 +684,7 @@ class OAService : ServiceBase, IOAService
         ["RecruitmentRequest"] = "/oa/recruitment",
         ["MeetingRequest"] = "/oa/meeting",
         ["LeaveRequest"] = "/oa/leave",
+        ["PaymentRequest"] = "/oa/payment",
     };
 
     #endregion
