@@ -114,8 +114,7 @@ class FinanceService(Context context) : ServiceBase(context), IFinanceService
     /// <returns>会计科目集合（仅末级科目）。</returns>
     public async Task<List<FinAccount>> GetAccountSelectsAsync()
     {
-        var list = await Database.QueryListAsync<FinAccount>(a => a.IsLeaf);
-        return list;
+        return await Database.QueryListAsync<FinAccount>(a => a.IsLeaf);
     }
 
     /// <summary>
