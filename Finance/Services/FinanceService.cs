@@ -531,12 +531,12 @@ class FinanceService(Context context) : ServiceBase(context), IFinanceService
         var valid = model.ValidateVoucher();
         if (!valid.IsValid) return valid;
 
-        var fileFiles = info.Files?.GetAttachFiles("Attachments", "VoucherFiles", null);
+        var attachFiles = info.Files?.GetAttachFiles("Attachments", "VoucherFiles", null);
         var result = await db.TransactionAsync("保存", async (d) =>
         {
             // Attachments are linked to model.Id before the voucher is saved. For a new voucher
             // this uses the Id it already holds.
-            await d.AddFilesAsync(fileFiles, model.Id, key => { });
+            await d.AddFilesAsync(attachFiles, model.Id, key => { });
             await d.SaveAsync(model);
             // delete old entries
             var oldEntries = await d.QueryListAsync<FinVoucherEntry>(e => e.VoucherId == model.Id);
@@ -1363,11 +1363,11 @@ class FinanceService(Context context) : ServiceBase(context), IFinanceService
         };
 
         // First debits (elimination of income), then profit account credit
-        int lineNo2 = 0;
+        int sortOrder = 0;
         foreach (var e in debitEntries)
         {
-            lineNo2++;
-            e.SortOrder = lineNo2;
+            sortOrder++;
+            e.SortOrder = sortOrder;
             voucher.Entries.Add(e);
         }
         // Each side is balanced by one profit-account line. Example: income 500 and expense 300
@@ -1375,34 +1375,34 @@ class FinanceService(Context context) : ServiceBase(context), IFinanceService
         // account.
         if (totalDebit > 0)
         {
-            lineNo2++;
+            sortOrder++;
             voucher.Entries.Add(new FinVoucherEntry
             {
                 AccountId = profitAccount.Id,
                 Summary = "结转收入",
                 DebitAmount = 0,
                 CreditAmount = totalDebit,
-                SortOrder = lineNo2
+                SortOrder = sortOrder
             });
         }
 
         // Then profit debit, and expense account credit entries
         if (totalCredit > 0)
         {
-            lineNo2++;
+            sortOrder++;
             voucher.Entries.Add(new FinVoucherEntry
             {
                 AccountId = profitAccount.Id,
                 Summary = "结转费用",
                 DebitAmount = totalCredit,
                 CreditAmount = 0,
-                SortOrder = lineNo2
+                SortOrder = sortOrder
             });
         }
         foreach (var e in creditEntries)
         {
-            lineNo2++;
-            e.SortOrder = lineNo2;
+            sortOrder++;
+            e.SortOrder = sortOrder;
             voucher.Entries.Add(e);
         }
 
@@ -1576,14 +1576,14 @@ class FinanceService(Context context) : ServiceBase(context), IFinanceService
                     CreateTime = DateTime.Now
                 };
 
-                foreach (var c in group)
+                foreach (var item in group)
                 {
                     voucher.Entries.Add(new FinVoucherEntry
                     {
-                        AccountId = c.AccountId,
-                        Summary = c.Summary,
-                        DebitAmount = c.DebitAmount,
-                        CreditAmount = c.CreditAmount
+                        AccountId = item.AccountId,
+                        Summary = item.Summary,
+                        DebitAmount = item.DebitAmount,
+                        CreditAmount = item.CreditAmount
                     });
                 }
 
