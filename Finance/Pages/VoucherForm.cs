@@ -125,16 +125,16 @@ public class VoucherForm : BaseForm<FinVoucher, FinVoucherEntry>
         return Task.CompletedTask;
     }
 
-    protected override void BuildRenderTree(RenderTreeBuilder __builder)
+    protected override void BuildRenderTree(RenderTreeBuilder builder)
     {
         // The form fields and the entry list are handed to the container as two separate
         // fragments, so the container decides where each one goes.
-        __builder.OpenComponent<VoucherFormContainer>(0);
-        __builder.AddComponentParameter(1, "Form", Model);
-        __builder.AddComponentParameter(2, "ShowAction", !Model.IsView);
-        __builder.AddAttribute(3, "ChildContent", (RenderFragment<FinVoucher>)(context => b => BuildFormContent(b, context)));
-        __builder.AddAttribute(4, "ListContent", (RenderFragment)BuildListContent);
-        __builder.CloseComponent();
+        builder.OpenComponent<VoucherFormContainer>(0);
+        builder.AddComponentParameter(1, "Form", Model);
+        builder.AddComponentParameter(2, "ShowAction", !Model.IsView);
+        builder.AddAttribute(3, "ChildContent", (RenderFragment<FinVoucher>)(context => b => BuildFormContent(b, context)));
+        builder.AddAttribute(4, "ListContent", (RenderFragment)BuildListContent);
+        builder.CloseComponent();
     }
 
     private void BuildFormContent(RenderTreeBuilder builder, FinVoucher context)
