@@ -1078,7 +1078,7 @@ class FinanceService(Context context) : ServiceBase(context), IFinanceService
     }
 
     /// <summary>
-    /// 获取多栏账式铺记数据。
+    /// 获取多栏账数据。
     /// </summary>
     /// <param name="year">年份。</param>
     /// <param name="month">月份。</param>
