@@ -26,7 +26,7 @@ public class TrialBalancePage : BaseTablePage<TrialBalanceItem>
         Table.ShowPager = false;
         Table.ShowSetting = false;
         // Query parameters go straight to the service, so there is no client fallback for an empty
-        // year as on the ledger page.
+        // year as on the statement pages.
         Table.OnQuery = Service.QueryTrialBalanceAsync;
         Table.AddQueryColumn(new Known.ColumnInfo
         {
