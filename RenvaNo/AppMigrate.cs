@@ -120,7 +120,7 @@ public class AppMigrate
             // 综合管理子节点
             new SysUsage { Id = "Usage_SPGL", Title = "审批管理", ParentId = "Usage_Zonghe", Content = UsageSPGL, Sort = 1 },
             new SysUsage { Id = "Usage_HTGL_Zonghe", Title = "合同管理", ParentId = "Usage_Zonghe", Content = UsageHTGLZonghe, Sort = 2 },
-            new SysUsage { Id = "Usage_DALVIVIK", Title = "数据库工具", ParentId = "Usage_Zonghe", Content = UsageDALVIVIK, Sort = 3 },
+            new SysUsage { Id = "Usage_DALVIVIK", Title = "数据库工具", ParentId = "Usage_Zonghe", Content = UsageDatabaseCenter, Sort = 3 },
             new SysUsage { Id = "Usage_Chat", Title = "站内聊天", ParentId = "Usage_Zonghe", Content = UsageChat, Sort = 4 },
 
             // OA办公子节点
@@ -220,7 +220,7 @@ public class AppMigrate
 
     private const string UsageHTGLZonghe = "# 合同管理（综合）\r\n\r\n## 功能概述\r\n\r\n综合管理模块中的合同管理用于登记和管理公司各类合同信息。\r\n\r\n## 主要功能\r\n\r\n- **新增合同**：登记合同编号、名称、合作方、金额、日期等信息\r\n- **编辑合同**：修改已登记的合同信息\r\n- **删除合同**：删除不再需要的合同记录\r\n- **查询筛选**：按合同编号、名称、合作方、部门等条件筛选\r\n- **导入导出**：支持 Excel 导入导出合同数据\r\n\r\n## 字段说明\r\n\r\n- 合同编号：系统生成或手动输入\r\n- 合同名称：合同全称\r\n- 合作方：对方单位名称\r\n- 合同金额：合同总金额\r\n- 签订日期：合同签订日期\r\n- 所属部门：合同归属部门\r\n- 合同类型：采购/销售/服务等\r\n- 备注：其他补充信息\r\n";
 
-    private const string UsageDALVIVIK = "# 数据库工具\r\n\r\n## 功能概述\r\n\r\n数据库工具模块提供数据库管理功能，用于查看和管理系统数据库。\r\n\r\n## 主要功能\r\n\r\n- **数据库连接管理**：查看当前数据库连接信息\r\n- **数据表浏览**：查看系统所有数据表结构\r\n- **数据查询**：执行 SQL 查询语句\r\n- **数据维护**：对数据进行基本维护操作\r\n\r\n## 注意事项\r\n\r\n- 数据库工具仅供管理员和有权限的用户使用\r\n- 执行 SQL 操作时请谨慎，避免误操作导致数据丢失\r\n- 建议在操作前备份重要数据\r\n\r\n## 使用场景\r\n\r\n- 系统管理员排查数据问题\r\n- 开发人员调试数据逻辑\r\n- 批量数据修正\r\n";
+    private const string UsageDatabaseCenter = "# 数据库工具\r\n\r\n## 功能概述\r\n\r\n数据库工具模块提供数据库管理功能，用于查看和管理系统数据库。\r\n\r\n## 主要功能\r\n\r\n- **数据库连接管理**：查看当前数据库连接信息\r\n- **数据表浏览**：查看系统所有数据表结构\r\n- **数据查询**：执行 SQL 查询语句\r\n- **数据维护**：对数据进行基本维护操作\r\n\r\n## 注意事项\r\n\r\n- 数据库工具仅供管理员和有权限的用户使用\r\n- 执行 SQL 操作时请谨慎，避免误操作导致数据丢失\r\n- 建议在操作前备份重要数据\r\n\r\n## 使用场景\r\n\r\n- 系统管理员排查数据问题\r\n- 开发人员调试数据逻辑\r\n- 批量数据修正\r\n";
 
     private const string UsageChat = "# 站内聊天\r\n\r\n## 功能概述\r\n\r\n站内聊天模块提供系统内部的即时通讯功能，方便用户之间在线沟通。\r\n\r\n## 主要功能\r\n\r\n- **在线用户列表**：查看当前在线的系统用户\r\n- **发送消息**：选择用户后发送文本消息\r\n- **消息记录**：查看历史聊天记录\r\n- **未读提醒**：新消息提醒\r\n\r\n## 使用方法\r\n\r\n1. 点击左侧【站内聊天】菜单进入聊天界面\r\n2. 在联系人列表中选择要聊天的对象\r\n3. 在底部输入框中输入消息内容\r\n4. 按回车或点击发送按钮发送消息\r\n\r\n## 注意事项\r\n\r\n- 聊天记录保存在系统数据库中\r\n- 仅保存文字消息，不支持文件传输\r\n- 消息实时推送，需保持网络连接\r\n";
 

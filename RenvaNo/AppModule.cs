@@ -30,7 +30,7 @@ public static class AppModule
         //添加菜单
         Config.Modules.AddItem("Topzonghe", RenvaNoConstant.SPGL, "审批管理", "appstore", 1);
         Config.Modules.AddItem("Topzonghe", RenvaNoConstant.OABG, "OA表格", "appstore", 2);
-        Config.Modules.AddItem("Topzonghe", RenvaNoConstant.DALVIVIK, "数据库", "appstore", 10);
+        Config.Modules.AddItem("Topzonghe", RenvaNoConstant.DatabaseCenter, "数据库", "appstore", 10);
         // Chat hangs off the root "0", not the "Topzonghe" group, so it never depends on the group
         // above.
         Config.Modules.AddItem("0", RenvaNoConstant.InternalChat, "站内聊天", "message", 13);

@@ -1,8 +1,8 @@
 namespace RenvaNo;
 
 /// <summary>
-/// Menu and module codes. Only SPGL, OABG, DALVIVIK, Usage and InternalChat are registered as menus in
-/// AppModule.
+/// Menu and module codes. Only SPGL, OABG, DatabaseCenter, Usage and InternalChat are registered as
+/// menus in AppModule.
 /// </summary>
 public class RenvaNoConstant
 {
@@ -17,7 +17,7 @@ public class RenvaNoConstant
     public const string FBGL = "FBGL";
     public const string CZGL = "CZGL";
     public const string SPGL = "SPGL";
-    public const string DALVIVIK = "DALVIVIK";
+    public const string DatabaseCenter = "DALVIVIK";
     public const string Usage = "Usage";
     public const string CZSJ = "CZSJ";
     public const string CBSJ = "CBSJ";
