@@ -204,9 +204,9 @@ internal class ApprovalService(Context context) : ServiceBase(context), IApprova
                 var names = new List<string>();
                 foreach (var id in ids)
                 {
-                    var role = (await db.QueryByIdAsync<SysRole>(id))!;
+                    var role = await db.QueryByIdAsync<SysRole>(id);
                     if (role == null)
-                        role = (await db.QueryAsync<SysRole>(r => r.Name == id))!;
+                        role = await db.QueryAsync<SysRole>(r => r.Name == id);
                     names.Add(role?.Name ?? id);
                 }
                 model.ApproverNames = string.Join(",", names);
@@ -220,12 +220,12 @@ internal class ApprovalService(Context context) : ServiceBase(context), IApprova
                 var names = new List<string>();
                 foreach (var id in ids)
                 {
-                    var org = (await db.QueryByIdAsync<SysOrganization>(id))!;
+                    var org = await db.QueryByIdAsync<SysOrganization>(id);
                     if (org == null)
                     {
-                        org = (await db.QueryAsync<SysOrganization>(o => o.Code == id))!;
+                        org = await db.QueryAsync<SysOrganization>(o => o.Code == id);
                         if (org == null)
-                            org = (await db.QueryAsync<SysOrganization>(o => o.Name == id))!;
+                            org = await db.QueryAsync<SysOrganization>(o => o.Name == id);
                     }
                     names.Add(org?.Name ?? id);
                 }
@@ -943,7 +943,7 @@ SELECT * FROM (
                     await d.SaveAsync(t);
                 }
 
-                var assignees = await GetAssigneesAsync(d, nextNode!);
+                var assignees = await GetAssigneesAsync(d, nextNode);
                 foreach (var (userName, userDisplayName) in assignees)
                 {
                     var newTask = new SysFlowTask
