@@ -20,11 +20,10 @@ public class AppMigrate
         // DateTime.Parse follows the current culture, but the "yyyy-MM-dd HH:mm:ss" form used here
         // is read the same way by the usual cultures. The same key, "UpdateTime", is passed to
         // each step together with its own timestamp.
-        var time = DateTime.Parse("2026-06-24 12:00:00");
         // The 2026-06-26 step adds the Icon field to SysFormDef, and that table is created by the
         // 2026-06-24 step on the line above. Keep the two calls in this order, and give any new
         // step a later timestamp, so a table always exists before a field is added to it.
-        await db.UpdateVersionAsync("UpdateTime", time, Update20260624Async);
+        await db.UpdateVersionAsync("UpdateTime", DateTime.Parse("2026-06-24 12:00:00"), Update20260624Async);
         await db.UpdateVersionAsync("UpdateTime", DateTime.Parse("2026-06-26 12:00:00"), Update20260626Async);
     }
 
@@ -90,7 +89,6 @@ public class AppMigrate
     /// </summary>
     private static List<SysUsage> GetDefaultUsageData()
     {
-        DateTime.Parse("2026-06-20 12:00:00");
         // The chapters form a tree. A ParentId of "0" marks a top-level chapter, and any other
         // ParentId must equal the Id of a chapter in this list. Sort orders siblings under the
         // same parent and starts at 1 in each group; for example, 系统概述 has three children sorted
