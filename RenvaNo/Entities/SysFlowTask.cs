@@ -131,8 +131,8 @@ public class FlowTaskStatus
 public class TaskResult
 {
     /// <summary>
-    /// Result stays empty until the task is completed. Note that these values differ from the
-    /// LeaveStatus strings, for example Pass here is not Verifing.
+    /// Result stays empty until the task is completed. Pass and Fail are also the strings that
+    /// LeaveStatus stores for a passed and a rejected request.
     /// </summary>
     public const string Pass = "Pass";
     public const string Fail = "Fail";
