@@ -69,7 +69,7 @@ public class ApprovalTests
         Assert.Equal("Pass", Assert.Single((await svc.GetMyDoneTasksAsync(new PagingCriteria())).PageData).Result);
         Assert.Equal("任务已处理", (await svc.ApprovePassAsync(second)).Message);
         using var ctx = app.CreateBunit();
-        var page = ctx.Render<dalvivikApprovalTaskCenter>();
+        var page = ctx.Render<ApprovalTaskCenter>();
         page.Find("[id$='-tab-已审批']").Click();
         page.WaitForAssertion(() => Assert.Equal("已通过", page.Find(".ant-tabs-tabpane-active td .ant-tag").TextContent.Trim()));
     }

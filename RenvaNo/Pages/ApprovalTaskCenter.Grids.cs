@@ -10,7 +10,7 @@ namespace RenvaNo.Pages;
 /// The three grids of the task center: each builds its table once, keeps it in its field so the
 /// Refresh button and the row actions can re-query it, and renders it.
 /// </summary>
-public partial class dalvivikApprovalTaskCenter
+public partial class ApprovalTaskCenter
 {
     /// <summary>
     /// 待审批：当前用户待处理的任务，可查看、通过、退回。

@@ -15,7 +15,7 @@ namespace RenvaNo.Pages;
 
 [Route("/approval/task")]
 [Menu("SPGL", "审批任务", "audit", 11)]
-public partial class dalvivikApprovalTaskCenter : BaseTabPage
+public partial class ApprovalTaskCenter : BaseTabPage
 {
     private IApprovalService Service = null!;
     private IOAService OAService = null!;
