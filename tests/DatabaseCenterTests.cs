@@ -13,7 +13,7 @@ public class DatabaseCenterTests
     {
         using var app = await TestApp.CreateAsync();
         using var ctx = app.CreateBunit();
-        var page = ctx.Render<SJKZX>();
+        var page = ctx.Render<DatabaseCenter>();
 
         page.WaitForAssertion(() => Assert.NotEmpty(page.FindAll(".ant-tabs-tab")));
         var tabs = page.FindAll(".ant-tabs-tab").Select(t => t.TextContent.Trim()).ToList();
@@ -27,17 +27,17 @@ public class DatabaseCenterTests
     }
 
     [Fact]
-    public async Task Getsjkbiao_PagesAndFiltersTheNamedTable()
+    public async Task GetTableAsync_PagesAndFiltersTheNamedTable()
     {
         using var app = await TestApp.CreateAsync();
-        var svc = ActivatorUtilities.CreateInstance<GetsjkbiaoService>(app.Services.CreateScope().ServiceProvider);
+        var svc = ActivatorUtilities.CreateInstance<DatabaseTableService>(app.Services.CreateScope().ServiceProvider);
         var criteria = new PagingCriteria { PageSize = 2, Query = [new QueryInfo(nameof(SysFlowNode.FlowDefId), "Expense")] };
 
-        var first = await svc.Getsjkbiao<SysFlowNode>(criteria, nameof(SysFlowNode));
+        var first = await svc.GetTableAsync<SysFlowNode>(criteria, nameof(SysFlowNode));
         criteria.PageIndex = 2;
-        var second = await svc.Getsjkbiao<SysFlowNode>(criteria, nameof(SysFlowNode));
+        var second = await svc.GetTableAsync<SysFlowNode>(criteria, nameof(SysFlowNode));
         Assert.Equal((3, 2, 1), (first.TotalCount, first.PageData.Count, second.PageData.Count));
         Assert.All(first.PageData.Concat(second.PageData), n => Assert.Equal("FlowDef_Expense", n.FlowDefId));
-        Assert.Equal(33, (await svc.Getsjkbiao<SysFlowNode>(null, nameof(SysFlowNode))).TotalCount);
+        Assert.Equal(33, (await svc.GetTableAsync<SysFlowNode>(null, nameof(SysFlowNode))).TotalCount);
     }
 }

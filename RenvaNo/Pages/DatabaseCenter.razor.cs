@@ -9,12 +9,12 @@ namespace RenvaNo.Pages;
 
 [Route("/dalvivik")]
 [Menu("DALVIVIK", "数据库中心", "audit", 11)]
-public class SJKZX : BaseTabPage
+public class DatabaseCenter : BaseTabPage
 {
     protected override async Task OnInitPageAsync()
     {
         await base.OnInitPageAsync();
-        service = await CreateServiceAsync<GetsjkbiaoService>();
+        service = await CreateServiceAsync<DatabaseTableService>();
         service2 = await CreateServiceAsync<Services.IApprovalService>();
         // Every loaded assembly is scanned; one whose types cannot be loaded is skipped instead of
         // failing page setup.
@@ -49,7 +49,7 @@ public class SJKZX : BaseTabPage
         {
             bout = new TableModel<T>(this, TableColumnMode.Filter)
             {
-                OnQuery = async (criteria) => await service.Getsjkbiao<T>(criteria, biao),
+                OnQuery = async (criteria) => await service.GetTableAsync<T>(criteria, biao),
             };
             var type = typeof(T);
             foreach (var property in type.GetProperties(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public))
@@ -81,7 +81,7 @@ public class SJKZX : BaseTabPage
             {
                 bout = new TableModel<T>(this, TableColumnMode.Filter)
                 {
-                    OnQuery = async (criteria) => await service.Getsjkbiao<T>(criteria, biao),
+                    OnQuery = async (criteria) => await service.GetTableAsync<T>(criteria, biao),
                 };
                 var type = typeof(T);
                 foreach (var property in type.GetProperties(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public))
@@ -116,7 +116,7 @@ public class SJKZX : BaseTabPage
             return;
         }
         var name = t.Name;
-        var buildMethod = typeof(SJKZX).GetMethod(nameof(BuildDoneGrid), System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
+        var buildMethod = typeof(DatabaseCenter).GetMethod(nameof(BuildDoneGrid), System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
         if (buildMethod == null)
         {
             return;
@@ -130,14 +130,14 @@ public class SJKZX : BaseTabPage
     }
 
     private Services.IApprovalService service2;
-    private GetsjkbiaoService service;
+    private DatabaseTableService service;
 }
 
-public class GetsjkbiaoService : ServiceBase
+public class DatabaseTableService : ServiceBase
 {
-    public GetsjkbiaoService(Context context) : base(context) { }
+    public DatabaseTableService(Context context) : base(context) { }
 
-    public async Task<PagingResult<T>> Getsjkbiao<T>(PagingCriteria criteria, string biao) where T : class, new()
+    public async Task<PagingResult<T>> GetTableAsync<T>(PagingCriteria criteria, string biao) where T : class, new()
     {
         criteria ??= new PagingCriteria();
         var db = Database;
