@@ -34,22 +34,22 @@ public class DatabaseCenter : BaseTabPage
             .OrderBy(t => t.Name)
             .ToList())
         {
-            up(type);
+            AddTableTab(type);
         }
     }
-    private Dictionary<string, object> doneTables = new Dictionary<string, object>();
+    private Dictionary<string, object> tables = new Dictionary<string, object>();
     /// <summary>
     /// The grid model is cached per table name so that filters, paging and columns survive
     /// re-renders of the tab.
     /// </summary>
-    private void BuildDoneGrid<T>(RenderTreeBuilder builder, string biao) where T : class, new()
+    private void BuildTableGrid<T>(RenderTreeBuilder builder, string tableName) where T : class, new()
     {
-        TableModel<T>? bout = null;
-        if(!doneTables.TryGetValue(biao, out var o))
+        TableModel<T>? table = null;
+        if(!tables.TryGetValue(tableName, out var cached))
         {
-            bout = new TableModel<T>(this, TableColumnMode.Filter)
+            table = new TableModel<T>(this, TableColumnMode.Filter)
             {
-                OnQuery = async (criteria) => await service.GetTableAsync<T>(criteria, biao),
+                OnQuery = async (criteria) => await service.GetTableAsync<T>(criteria, tableName),
             };
             var type = typeof(T);
             foreach (var property in type.GetProperties(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public))
@@ -63,25 +63,25 @@ public class DatabaseCenter : BaseTabPage
                     // selector.
                     var body = System.Linq.Expressions.Expression.Convert(System.Linq.Expressions.Expression.Property(param, property), typeof(object));
                     var lambda = System.Linq.Expressions.Expression.Lambda<Func<T, object?>>(body, param);
-                    bout.AddColumn(lambda).Width(120);
+                    table.AddColumn(lambda).Width(120);
                 }
             }
-            bout.OnResult = () =>
+            table.OnResult = () =>
             {
                 StateChanged();
             };
-            doneTables[biao] = bout;
+            tables[tableName] = table;
         }
         else
         {
             // The entry is rebuilt when the cached object is not a TableModel<T>, for example when
             // two types share a name.
-            bout = o as TableModel<T>;
-            if (bout == null)
+            table = cached as TableModel<T>;
+            if (table == null)
             {
-                bout = new TableModel<T>(this, TableColumnMode.Filter)
+                table = new TableModel<T>(this, TableColumnMode.Filter)
                 {
-                    OnQuery = async (criteria) => await service.GetTableAsync<T>(criteria, biao),
+                    OnQuery = async (criteria) => await service.GetTableAsync<T>(criteria, tableName),
                 };
                 var type = typeof(T);
                 foreach (var property in type.GetProperties(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public))
@@ -91,32 +91,32 @@ public class DatabaseCenter : BaseTabPage
                         var param = System.Linq.Expressions.Expression.Parameter(type, "x");
                         var body = System.Linq.Expressions.Expression.Convert(System.Linq.Expressions.Expression.Property(param, property), typeof(object));
                         var lambda = System.Linq.Expressions.Expression.Lambda<Func<T, object?>>(body, param);
-                        bout.AddColumn(lambda).Width(120);
+                        table.AddColumn(lambda).Width(120);
                     }
                 }
-                bout.OnResult = () =>
+                table.OnResult = () =>
                 {
                     StateChanged();
                 };
-                doneTables[biao] = bout;
+                tables[tableName] = table;
             }
         }
-        builder.Table(bout);
+        builder.Table(table);
     }
-    private void up(Type t)
+    private void AddTableTab(Type t)
     {
         if (t == null || !t.IsClass || t.IsAbstract)
         {
             return;
         }
-        // BuildDoneGrid requires new(), so a type without a public parameterless constructor would
+        // BuildTableGrid requires new(), so a type without a public parameterless constructor would
         // fail at MakeGenericMethod.
         if (t.GetConstructor(Type.EmptyTypes) == null)
         {
             return;
         }
         var name = t.Name;
-        var buildMethod = typeof(DatabaseCenter).GetMethod(nameof(BuildDoneGrid), System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
+        var buildMethod = typeof(DatabaseCenter).GetMethod(nameof(BuildTableGrid), System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
         if (buildMethod == null)
         {
             return;
@@ -137,13 +137,13 @@ public class DatabaseTableService : ServiceBase
 {
     public DatabaseTableService(Context context) : base(context) { }
 
-    public async Task<PagingResult<T>> GetTableAsync<T>(PagingCriteria criteria, string biao) where T : class, new()
+    public async Task<PagingResult<T>> GetTableAsync<T>(PagingCriteria criteria, string tableName) where T : class, new()
     {
         criteria ??= new PagingCriteria();
         var db = Database;
         // The table name is written into the SQL through FormatName rather than passed as a
         // parameter, since identifiers cannot be bound.
-        var sql = $"SELECT * FROM {db.FormatName(biao)}";
+        var sql = $"SELECT * FROM {db.FormatName(tableName)}";
         return await db.QueryPageAsync<T>(sql, criteria);
     }
 }
