@@ -15,7 +15,6 @@ public class DatabaseCenter : BaseTabPage
     {
         await base.OnInitPageAsync();
         service = await CreateServiceAsync<DatabaseTableService>();
-        service2 = await CreateServiceAsync<Services.IApprovalService>();
         // Every loaded assembly is scanned; one whose types cannot be loaded is skipped instead of
         // failing page setup.
         foreach (var type in AppDomain.CurrentDomain.GetAssemblies()
@@ -129,7 +128,6 @@ public class DatabaseCenter : BaseTabPage
         });
     }
 
-    private Services.IApprovalService service2;
     private DatabaseTableService service;
 }
 

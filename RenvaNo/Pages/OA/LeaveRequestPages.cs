@@ -132,12 +132,9 @@ public class LeaveRequestList : BaseTablePage<LeaveRequest>
 
 class LeaveRequestForm : FlowFormBase<LeaveRequest>
 {
-    IOAService Service;
-
     protected override async Task OnInitFormAsync()
     {
         await base.OnInitFormAsync();
-        Service = await CreateServiceAsync<IOAService>();
         Model.SmallLabel = true;
         Model.AddRow().AddColumn(f => f.LeaveNo, c =>
         {
