@@ -7,7 +7,7 @@ using Microsoft.AspNetCore.Components.Rendering;
 namespace RenvaNo.Components;
 
 /// <summary>
-/// 菜单加载修复组件，在渲染布局容器前等待 AI 菜单注入完成。
+/// 菜单加载修复组件，按配置渲染布局容器，首次渲染后等待 AI 菜单注入完成再重新渲染。
 /// </summary>
 public class MenuLoadFix : ComponentBase
 {
@@ -32,7 +32,7 @@ public class MenuLoadFix : ComponentBase
         }
     }
 
-    protected override void BuildRenderTree(RenderTreeBuilder __builder)
+    protected override void BuildRenderTree(RenderTreeBuilder builder)
     {
         // 根据布局配置渲染对应的布局容器（初始渲染使用默认菜单，菜单注入后二次渲染刷新）
         switch (Config.App.Layout)
@@ -40,21 +40,21 @@ public class MenuLoadFix : ComponentBase
             // Each branch uses its own sequence numbers, so the diff sees a layout change as a
             // different component instead of reusing one.
             case LayoutType.Side:
-                __builder.OpenComponent<SideLayout>(2);
-                __builder.AddComponentParameter(3, "ChildContent", BodyContent);
-                __builder.CloseComponent();
+                builder.OpenComponent<SideLayout>(2);
+                builder.AddComponentParameter(3, "ChildContent", BodyContent);
+                builder.CloseComponent();
                 break;
 
             case LayoutType.Semi:
-                __builder.OpenComponent<SemiLayout>(0);
-                __builder.AddComponentParameter(1, "ChildContent", BodyContent);
-                __builder.CloseComponent();
+                builder.OpenComponent<SemiLayout>(0);
+                builder.AddComponentParameter(1, "ChildContent", BodyContent);
+                builder.CloseComponent();
                 break;
 
             default:
-                __builder.OpenComponent<MainLayout>(4);
-                __builder.AddComponentParameter(5, "ChildContent", BodyContent);
-                __builder.CloseComponent();
+                builder.OpenComponent<MainLayout>(4);
+                builder.AddComponentParameter(5, "ChildContent", BodyContent);
+                builder.CloseComponent();
                 break;
         }
     }
