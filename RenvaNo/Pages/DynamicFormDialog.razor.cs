@@ -10,7 +10,7 @@ using Microsoft.AspNetCore.Components.Web;
 using Known;
 using Known.Blazor;
 using Known.Extensions;
-using KnownComponent = Known.Components.AntCheckboxGroup;
+using Known.Components;
 
 namespace RenvaNo.Pages;
 
@@ -59,10 +59,10 @@ public class DynamicFormDialog : BaseComponent
             // when the fields span more than one distinct row. For example, rows {1,1} with
             // columns {1,1} give one field per row, while rows {1,2} give grouped rows. An empty
             // field list is never grouped, so it adds no rows.
-            bool isTwoColumn = Fields.Any(f => f.Column > 1 || f.Row > 1 ||
+            bool hasLayout = Fields.Any(f => f.Column > 1 || f.Row > 1 ||
                 Fields.Select(x => x.Row).Distinct().Count() > 1);
 
-            if (isTwoColumn)
+            if (hasLayout)
             {
                 var rowGroups = Fields.Select(f => f.Row).Distinct().OrderBy(r => r);
                 foreach (var rowNo in rowGroups)
@@ -175,7 +175,7 @@ public class DynamicFormDialog : BaseComponent
                 {
                     // A value that is not a string array shows as no selection.
                     var val = dict?.GetValue(col.Id) as string[];
-                    b.OpenComponent<KnownComponent>(0);
+                    b.OpenComponent<AntCheckboxGroup>(0);
                     b.AddMultipleAttributes(1, new Dictionary<string, object?>
                     {
                         ["Value"] = val,

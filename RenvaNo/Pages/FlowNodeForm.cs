@@ -117,9 +117,9 @@ class FlowNodeForm : BaseForm<SysFlowNode>
                 }
                 // Several ids separated by commas each resolve to a name, and an id with no match
                 // is shown as the raw id.
-                var ids = userCode.Split(',', StringSplitOptions.RemoveEmptyEntries)
+                var names = userCode.Split(',', StringSplitOptions.RemoveEmptyEntries)
                     .Select(id => GetDisplayName(id)).ToList();
-                Model.Data.ApproverNames = string.Join(",", ids);
+                Model.Data.ApproverNames = string.Join(",", names);
             }
         };
         // On first load the candidates are set for the saved type without clearing, so an existing

@@ -17,7 +17,7 @@ public class FlowFormBase<T> : BaseForm<T> where T : FlowEntity, new()
 {
     private IApprovalService ApprovalService = null!;
     private List<FlowProcessStep>? FlowSteps;
-    private string? _flowBizId;
+    private string? _flowId;
     private string? _stepsLookedUpId;
 
     protected override async Task OnInitFormAsync()
@@ -46,8 +46,8 @@ public class FlowFormBase<T> : BaseForm<T> where T : FlowEntity, new()
             if (flow != null)
             {
                 // Kept so the status tag appears only once a flow instance exists.
-                _flowBizId = flow.Id;
-                FlowSteps = await ApprovalService.GetFlowProcessAsync(_flowBizId);
+                _flowId = flow.Id;
+                FlowSteps = await ApprovalService.GetFlowProcessAsync(_flowId);
             }
         }
     }
@@ -113,7 +113,7 @@ public class FlowFormBase<T> : BaseForm<T> where T : FlowEntity, new()
 
         // Status and current step display only for started flows; a new record's definition steps
         // appear without them.
-        if (!string.IsNullOrWhiteSpace(_flowBizId))
+        if (!string.IsNullOrWhiteSpace(_flowId))
         {
             builder.Div("kui-flow-status", () =>
             {
@@ -138,7 +138,7 @@ public class FlowFormBase<T> : BaseForm<T> where T : FlowEntity, new()
         });
         // BizId is null for new records, so the panel shows definition steps only.
         builder.Component<FlowProcessPanel>()
-               .Set(c => c.BizId, _flowBizId)
+               .Set(c => c.BizId, _flowId)
                .Set(c => c.Steps, FlowSteps)
                .Build();
     }

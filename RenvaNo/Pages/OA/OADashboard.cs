@@ -76,11 +76,11 @@ public class OADashboard : BasePage
                 // These are the request types that already have a hard-coded card (plus "Payment",
                 // which has none) and are excluded from the dynamic list. A form definition must
                 // not use one of these codes if it is meant to appear as a custom card.
-                var codedCodes = new HashSet<string> { "Expense", "BusinessTrip", "VehicleUsage", "SealUsage", "Overtime", "Leave", "Contract", "Purchase", "Recruitment", "Meeting", "Payment" };
+                var builtInCodes = new HashSet<string> { "Expense", "BusinessTrip", "VehicleUsage", "SealUsage", "Overtime", "Leave", "Contract", "Purchase", "Recruitment", "Meeting", "Payment" };
                 // A custom form shows only when it is enabled, is not a built-in code, and has at
                 // least one published flow pointing at it. A form with no published flow stays
                 // hidden, since submitting it would have no approval route.
-                foreach (var def in DynamicFormDefs.Where(d => d.Status == "Enabled" && !codedCodes.Contains(d.Code) && PublishedFormIds.Contains(d.Id)))
+                foreach (var def in DynamicFormDefs.Where(d => d.Status == "Enabled" && !builtInCodes.Contains(d.Code) && PublishedFormIds.Contains(d.Id)))
                 {
                     var desc = string.IsNullOrWhiteSpace(def.Description) ? "动态审批表单" : def.Description;
                     BuildDynamicCard(builder, def.Id, def.Name, desc, def);
@@ -223,7 +223,7 @@ public class OADashboard : BasePage
     {
         // CurrentUser may be null here; the title then holds an empty name and
         // ApplyById/ApplyByName stay null.
-        var user = Context.CurrentUser?.Name;
+        var userName = Context.CurrentUser?.Name;
         // Form number is the local time to the second plus a random value from 100 to 998 (the
         // upper bound is exclusive). Example: FM20240101093000512. Two forms created in the same
         // second can still draw the same suffix.
@@ -233,9 +233,9 @@ public class OADashboard : BasePage
             FormDefId = def.Id,
             FormNo = formNo,
             Status = "Draft",
-            Title = $"{def.Name}-{user}({formNo})",
+            Title = $"{def.Name}-{userName}({formNo})",
             ApplyById = Context.CurrentUser?.UserName,
-            ApplyByName = user,
+            ApplyByName = userName,
             ApplyTime = DateTime.Now
         };
         var dialog = new DialogModel { Title = "新建表单", Width = 800 };

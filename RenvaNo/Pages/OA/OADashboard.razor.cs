@@ -92,14 +92,14 @@ public class OADashboard : BasePage
                     BuildCard(builder, "meeting", "会议申请", "会议室预订、会议安排等", OnMeetingClick);
 
                 // 动态表单入口
-                var codedCodes = new HashSet<string>
+                var builtInCodes = new HashSet<string>
                 {
                     "Expense", "BusinessTrip", "VehicleUsage", "SealUsage",
                     "Overtime", "Leave", "Contract", "Purchase", "Recruitment", "Meeting", "Payment"
                 };
 
                 // 只展示已启用且工作流已发布的表单
-                var dynamicDefs = DynamicFormDefs.Where(d => d.Status == "Enabled" && !codedCodes.Contains(d.Code)
+                var dynamicDefs = DynamicFormDefs.Where(d => d.Status == "Enabled" && !builtInCodes.Contains(d.Code)
                     && PublishedFormIds.Contains(d.Id)).ToList();
 
                 // Cards keep the order returned by GetEnabledFormDefsAsync after filtering;
