@@ -82,8 +82,7 @@ public class FormDesigner : BaseTablePage<FormFieldSchema>
     /// </summary>
     private Task<PagingResult<FormFieldSchema>> OnQueryFieldsAsync(PagingCriteria criteria)
     {
-        var result = new PagingResult<FormFieldSchema>(Fields);
-        return Task.FromResult(result);
+        return Task.FromResult(new PagingResult<FormFieldSchema>(Fields));
     }
 
     /// <summary>
