@@ -12,10 +12,10 @@ namespace RenvaNo.Pages;
 [Menu("SPGL", "表单定义", "form", 16)]
 public class SysFormDefList : BaseTablePage<SysFormDef>
 {
+    private IApprovalService Service = null!;
     /// <summary>
     /// Holds the ids of forms that have a published flow, which decides the publish-status tag.
     /// </summary>
-    private IApprovalService Service = null!;
     private HashSet<string> PublishedFlowFormIds = [];
 
     protected override async Task OnInitPageAsync()

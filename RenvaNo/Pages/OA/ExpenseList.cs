@@ -10,14 +10,14 @@ using Microsoft.AspNetCore.Components.Rendering;
 
 namespace RenvaNo.Pages.OA;
 
+/// <summary>
+/// Expense claims use the Draft, Verifing and Fail status codes, unlike the dynamic forms'
+/// Draft, Approving and Rejected.
+/// </summary>
 [Route("/oa/expense")]
 [Menu("OABG", "报销申请", "dollar", 21)]
 public class ExpenseList : BaseTablePage<ExpenseReimbursement>
 {
-    /// <summary>
-    /// Expense claims use the Draft, Verifing and Fail status codes, unlike the dynamic forms'
-    /// Draft, Approving and Rejected.
-    /// </summary>
     private IOAService Service = null!;
 
     protected override async Task OnInitPageAsync()
