@@ -107,10 +107,10 @@ public class RenvaNoService(Context context) : ServiceBase(context), IRenvaNoSer
         model.FillModel(info.Model);
         var result = model.Validate(svc.Context);
         if (!result.IsValid) return result;
-        var fileFile = info.Files?.GetAttachFiles(fileFieldName, fileGroupName);
+        var attachFiles = info.Files?.GetAttachFiles(fileFieldName, fileGroupName);
         return await database.TransactionAsync("保存", async db =>
         {
-            await db.AddFilesAsync(fileFile, model.Id, key => typeof(T).GetProperty(fileFieldName)?.SetValue(model, key));
+            await db.AddFilesAsync(attachFiles, model.Id, key => typeof(T).GetProperty(fileFieldName)?.SetValue(model, key));
             await db.SaveAsync(model);
             info.Model.Id = model.Id;
         }, info.Model);
