@@ -15,7 +15,7 @@ namespace OA.Pages;
 /// </summary>
 [Route("/approval/task")]
 [Menu("SPGL", "审批任务", "audit", 11)]
-public partial class dalvivikApprovalTaskCenter : BaseTabPage
+public partial class ApprovalTaskCenter : BaseTabPage
 {
     IApprovalService Service;
     IOAService OAService;
