@@ -314,8 +314,8 @@ public partial class ApprovalTaskCenter : BaseTabPage
             {
                 UI.Confirm("确定审批通过吗？", async () =>
                 {
-                    var testTask = new SysFlowTask { Id = taskId, Comment = "" };
-                    var result = await Service.ApprovePassAsync(testTask);
+                    var flowTask = new SysFlowTask { Id = taskId, Comment = "" };
+                    var result = await Service.ApprovePassAsync(flowTask);
                     if (result.IsValid)
                     {
                         UI.Success("审批成功");
