@@ -117,8 +117,7 @@ class BusinessTripForm : FlowFormBase<BusinessTripRequest>
                 {
                     // An end date earlier than the start date gives 0 or a negative count. Nothing
                     // here rejects that.
-                    var days = (Model.Data.EndDate.Value - Model.Data.StartDate.Value).Days + 1;
-                    Model.Data.Days = days;
+                    Model.Data.Days = (Model.Data.EndDate.Value - Model.Data.StartDate.Value).Days + 1;
                 }
             }
         };

@@ -54,9 +54,8 @@ public class FlowFormBase<T> : BaseForm<T> where T : FlowEntity, new()
         // entity type's full name.
         if (Model.IsNew)
         {
-            var entityType = typeof(T).FullName;
             // 新建表单 - 显示预定义步骤
-            FlowSteps = await ApprovalService.GetFlowDefStepsByEntityAsync(entityType);
+            FlowSteps = await ApprovalService.GetFlowDefStepsByEntityAsync(typeof(T).FullName);
         }
         else
         {
