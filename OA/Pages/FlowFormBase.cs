@@ -104,16 +104,16 @@ public class FlowFormBase<T> : BaseForm<T> where T : FlowEntity, new()
             Tab.Items.Clear();
 
             // 表单信息 tab
-            Tab.AddTab("表单信息", (RenderFragment)(b =>
+            Tab.AddTab("表单信息", b =>
             {
                 b.Form(Model);
-            }));
+            });
 
             // 流程记录 tab
-            Tab.AddTab("流程记录", (RenderFragment)(b =>
+            Tab.AddTab("流程记录", b =>
             {
                 BuildFlowPanel(b);
-            }));
+            });
 
             builder.Tabs(Tab);
         });
