@@ -460,8 +460,7 @@ class OAService : ServiceBase, IOAService
     /// </summary>
     private async Task<Result> SaveFlowEntityAsync<T>(T info, Action onNew) where T : FlowEntity, new()
     {
-        var old = await Database.QueryByIdAsync<T>(info.Id);
-        var model = old ?? new T();
+        var model = await Database.QueryByIdAsync<T>(info.Id) ?? new T();
         if (model.IsNew) onNew.Invoke();
         
         if (model.IsNew)
