@@ -33,7 +33,7 @@ public class FlowFormBase<T> : BaseForm<T> where T : FlowEntity, new()
     /// <summary>
     /// Set only when an existing flow is found. It is the flow's Id, not the entity's Id.
     /// </summary>
-    protected string? FlowBizId;
+    protected string? FlowId;
 
     /// <summary>
     /// 获取表单编号（由子类实现）。
@@ -67,8 +67,8 @@ public class FlowFormBase<T> : BaseForm<T> where T : FlowEntity, new()
                 var flow = await ApprovalService.GetFlowByBizIdAsync(bizId);
                 if (flow != null)
                 {
-                    FlowBizId = flow.Id;
-                    FlowSteps = await ApprovalService.GetFlowProcessAsync(FlowBizId);
+                    FlowId = flow.Id;
+                    FlowSteps = await ApprovalService.GetFlowProcessAsync(FlowId);
                 }
             }
         }
@@ -145,7 +145,7 @@ public class FlowFormBase<T> : BaseForm<T> where T : FlowEntity, new()
 
         // The current step line shows only for a form with a flow record and a non-blank CurrStep.
         // Definition steps on a new form skip it.
-        if (!string.IsNullOrWhiteSpace(FlowBizId) && !string.IsNullOrWhiteSpace(Model.Data?.CurrStep))
+        if (!string.IsNullOrWhiteSpace(FlowId) && !string.IsNullOrWhiteSpace(Model.Data?.CurrStep))
         {
             builder.Div("kui-flow-status", () =>
             {
@@ -156,9 +156,9 @@ public class FlowFormBase<T> : BaseForm<T> where T : FlowEntity, new()
             });
         }
 
-        // For new forms FlowBizId is null, and the panel gets only the definition steps.
+        // For new forms FlowId is null, and the panel gets only the definition steps.
         builder.Component<FlowProcessPanel>()
-            .Set(c => c.BizId, FlowBizId)
+            .Set(c => c.BizId, FlowId)
             .Set(c => c.Steps, FlowSteps)
             .Build();
     }
