@@ -131,17 +131,11 @@ public class LeaveRequestList : BaseTablePage<LeaveRequest>
 /// </summary>
 internal class LeaveRequestForm : FlowFormBase<LeaveRequest>
 {
-    /// <summary>
-    /// Set in OnInitFormAsync after the base init, which has already loaded the flow steps.
-    /// </summary>
-    private IOAService Service = null!;
-
     protected override string? GetFormNo() => Model.Data?.LeaveNo;
 
     protected override async Task OnInitFormAsync()
     {
         await base.OnInitFormAsync();
-        Service = await CreateServiceAsync<IOAService>();
         Model.SmallLabel = true;
 
         Model.AddRow()
